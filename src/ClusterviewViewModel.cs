@@ -1,0 +1,112 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Threading;
+
+namespace QUALERIO
+{
+    /// <summary>
+    /// Presents a two-dimensional Cluster grid as a DataTable so a grid control can bind to it.
+    /// </summary>
+    internal class ClusterviewViewModel
+    {
+        private DataTable myDataTable;
+
+        public ClusterviewViewModel()
+        {
+            myDataTable = new DataTable();
+            DataView = new BindingListCollectionView(myDataTable.DefaultView);
+            // Lets worker threads change the bound view as long as they hold _syncLock.
+            BindingOperations.EnableCollectionSynchronization(DataView, _syncLock);
+        }
+
+        private static object _syncLock = new object();
+
+        public BindingListCollectionView DataView{ get; set; }
+
+        public void fillDataView(Cluster[,] _dataArray)
+        {
+            lock (_syncLock)
+            {
+                // The array's first index becomes the table row and its second index becomes the
+                // column, so the local named Columns holds the row count. For example, a [3,5]
+                // array gives columns "0" to "4" and 3 rows.
+                myDataTable = new DataTable();
+                var Columns = _dataArray.GetLength(0);
+                var Rows = _dataArray.GetLength(1);
+
+                for (int i = 0; i < Rows; i++)
+                {
+                    myDataTable.Columns.Add(new DataColumn(i.ToString(), typeof(Cluster)));
+                }
+
+                for (int i = 0; i < Columns; i++)
+                {
+                    var row = myDataTable.NewRow();
+                    for (int j = 0; j < Rows; j++)
+                    {
+                        row[j] = (_dataArray[i,j]);
+                    }
+                    myDataTable.Rows.Add(row);
+                }
+                DataView = new BindingListCollectionView(myDataTable.DefaultView);
+            }
+
+
+            // The refresh is queued on the UI thread at background priority, so it runs after this
+            // method returns and outside the lock.
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background,
+     new Action(() =>
+     {
+         DataView.Refresh();
+     }));
+
+        }
+
+        public void modifyCluster(int x, int y, Cluster cluster)
+        {
+            try
+            {
+                lock (_syncLock)
+                {
+                    // y selects the row (the array's first index) and x selects the column. The
+                    // values are copied into the Cluster already stored in the cell, so the table
+                    // keeps the same object.
+                    var cluster2 = (Cluster)(((DataRowView)DataView.GetItemAt(y)).Row.ItemArray[x]);
+                    cluster2.AllFilled  =  cluster.AllFilled  ;
+                    cluster2.Deleted = cluster.Deleted;
+                    cluster2.ToBeDeleted  =  cluster.ToBeDeleted  ;
+                    cluster2.Name = cluster.Name;
+                }
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background,
+     new Action(() =>
+     {
+         DataView.Refresh();
+     }));
+            }
+            catch
+            {
+
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    public class Cluster
+    {
+        public bool AllFilled { get; set; }
+        public bool ToBeDeleted { get; set; }
+        public bool Deleted { get; set; }
+
+        public string Name { get; set; }
+    }
+
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
+using FunctionCore;
+using QUALERIO.Function.Properties;
+using QUALERIO.Function.Xml;
+
+namespace QUALERIO.Function
+{
+    /// <summary>
+    /// The queue of tasks the user chose, and its run.
+    /// </summary>
+    public static class TasksToExecute
+    {
+        #region Queue
+
+        /// <summary>The queued tasks in the order they run.</summary>
+        public static Collection<BaseTask> MarkedForExecution { get; } = new Collection<BaseTask>();
+
+        /// <summary>Number of queued tasks.</summary>
+        public static int Count => MarkedForExecution.Count;
+
+        /// <summary>The report of the last run, null before the first.</summary>
+        public static XmlReport LastReport { get; private set; }
+
+        /// <summary>Raised from the running thread while the queue runs.</summary>
+        public static event EventHandler<TaskProgressEventArgs> ProgressChanged;
+
+        /// <summary>Empties the queue.</summary>
+        public static void Clear()
+        {
+            MarkedForExecution.Clear();
+        }
+
+        /// <summary>
+        /// Queues a task once; false when there is no task to queue.
+        /// </summary>
+        public static bool Add(BaseTask task)
+        {
+            if (task == null)
+            {
+                return false;
+            }
+            if (!MarkedForExecution.Contains(task))
+            {
+                MarkedForExecution.Add(task);
+            }
+            return true;
+        }
+
+        /// <summary>Takes a task out of the queue.</summary>
+        public static void Remove(BaseTask task)
+        {
+            MarkedForExecution.Remove(task);
+        }
+
+        #endregion
+
+        #region Run
+
+        /// <summary>
+        /// Runs every queued task with <paramref name="method"/>, or, when <paramref name="analyseOnly"/>,
+        /// lists what they would erase. A stop through <paramref name="token"/> ends the run after the
+        /// object at work and leaves the rest untouched. Returns the report, which is saved in the
+        /// reports folder when the settings ask for it.
+        /// </summary>
+        public static XmlReport Execute(NativeMethods.ESafeEraseMethode method, bool analyseOnly, CancellationToken token)
+        {
+            var report = new XmlReport
+            {
+                ProductVersion = Constants.AssemblyFileVersion,
+                ComputerName = Environment.MachineName,
+                Username = Settings.Default.AnonymizeReports ? Strings.AnonymousUser : Environment.UserName,
+                DeleteMethod = new Constants.TMethod(method).Name,
+                AnalyseOnly = analyseOnly,
+                StartTime = DateTime.Now
+            };
+            ServiceInterface.WriteToLog("Run starts: " + report.DeleteMethod + (analyseOnly ? ", analyse only" : string.Empty));
+            var work = MarkedForExecution.ToList().Select(t => new KeyValuePair<BaseTask, IList<XmlFileSystemObject>>(t, t.PredefinedAndUserTargetObjects)).ToList();
+            var run = new TaskRun(method, analyseOnly, token, report, work.Sum(w => w.Value.Count), e => ProgressChanged?.Invoke(null, e));
+            bool cancelled = false;
+            foreach (var item in work)
+            {
+                run.BeginTask(item.Key);
+                try
+                {
+                    item.Key.Execute(run, item.Value);
+                }
+                catch (OperationCanceledException)
+                {
+                    cancelled = true;
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    Helper.LogException(ex);
+                    run.Record(item.Key.Name, 0, XmlObjectResult.Failed, ex.Message);
+                }
+            }
+            report.EndTime = DateTime.Now;
+            if (cancelled)
+            {
+                report.Status = XmlReportStatus.Cancelled;
+                report.StatusString = Strings.StatusCancelled;
+            }
+            else if (report.Tasks.Any(t => t.Status == XmlReportStatus.Error))
+            {
+                report.Status = XmlReportStatus.Error;
+                report.StatusString = Strings.StatusError;
+            }
+            else if (report.Tasks.Any(t => t.Status == XmlReportStatus.Warning))
+            {
+                report.Status = XmlReportStatus.Warning;
+                report.StatusString = Strings.StatusWarning;
+            }
+            else
+            {
+                report.Status = XmlReportStatus.Success;
+                report.StatusString = analyseOnly ? Strings.StatusAnalysed : Strings.StatusSuccess;
+            }
+            ServiceInterface.WriteToLog("Run ends: " + report.StatusString);
+            if (Settings.Default.AutomaticSaveReports)
+            {
+                report.Save();
+            }
+            LastReport = report;
+            return report;
+        }
+
+        #endregion
+    }
+}

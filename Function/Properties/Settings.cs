@@ -72,6 +72,14 @@ namespace QUALERIO.Function.Properties
             set { this[nameof(DelChrome)] = value; }
         }
 
+        /// <summary>Folder of the disk image files that stand in for raw disks; QUALERIO_DISK_IMAGES when empty.</summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string DiskImagesFolder
+        {
+            get { return (string)this[nameof(DiskImagesFolder)]; }
+            set { this[nameof(DiskImagesFolder)] = value; }
+        }
+
         /// <summary>Edge is chosen on the browser page.</summary>
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool DelEdge
@@ -222,6 +230,14 @@ namespace QUALERIO.Function.Properties
         {
             get { return (bool)this[nameof(StartLiveUpdateOnStart)]; }
             set { this[nameof(StartLiveUpdateOnStart)] = value; }
+        }
+
+        /// <summary>File path or loopback URL of the list of versions on offer.</summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string UpdateLocation
+        {
+            get { return (string)this[nameof(UpdateLocation)]; }
+            set { this[nameof(UpdateLocation)] = value; }
         }
 
         /// <summary>Every disk is chosen for erasing.</summary>

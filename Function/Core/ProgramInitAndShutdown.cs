@@ -1,16 +1,72 @@
-// SKELETON (part I replaces this file)
 using System;
+using System.IO;
+using System.Reflection;
+using QUALERIO.Function;
+using QUALERIO.Function.Task;
 
 namespace FunctionCore
 {
+    /// <summary>
+    /// What the program does at start: the licence state and its arguments.
+    /// </summary>
     public static class ProgramInitAndShutdown
     {
-        public static void CheckRegistration() { throw new NotImplementedException(); }
-        public static void ReadArguments(string[] args) { throw new NotImplementedException(); }
-    }
-    public static class ActionSerializable
-    {
-        public static bool SaveReport { get; private set; }
-        public static bool LoadDeleteListFromFile(string path) { throw new NotImplementedException(); }
+        #region Methods
+
+        /// <summary>
+        /// Sets <see cref="Constants.RegistrationData"/> from the licence check of the program.
+        /// </summary>
+        public static void CheckRegistration()
+        {
+            string product = Assembly.GetEntryAssembly()?.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? "QUALERIO";
+            Constants.RegistrationData = ManagedMethods.CheckForRegistration(true, false, product);
+        }
+
+        /// <summary>
+        /// Fills <see cref="Constants.CommandLineArgs"/> from the program's arguments: <c>/silent</c>
+        /// (or <c>-silent</c>) runs the queue without asking; every argument naming an existing file
+        /// or folder is a target handed over by the file shredder and is queued for shredding.
+        /// Other arguments are ignored.
+        /// </summary>
+        public static void ReadArguments(string[] args)
+        {
+            var arguments = new CommandLineArguments();
+            foreach (string arg in args ?? new string[0])
+            {
+                if (string.Equals(arg, "/silent", StringComparison.OrdinalIgnoreCase) || string.Equals(arg, "-silent", StringComparison.OrdinalIgnoreCase))
+                {
+                    arguments.StartInSilentMode = true;
+                }
+                else if (!string.IsNullOrWhiteSpace(arg) && (File.Exists(arg) || Directory.Exists(arg)))
+                {
+                    string path = Path.GetFullPath(arg);
+                    bool folder = Directory.Exists(path);
+                    var target = new XmlFileSystemObject
+                    {
+                        ObjectType = folder ? XmlFileSystemObjectType.Directory : XmlFileSystemObjectType.File,
+                        ObjectName = Path.GetFileName(path),
+                        ObjectPath = path,
+                        Size = folder ? 0 : new FileInfo(path).Length
+                    };
+                    var task = DeleteFilesFoldersTask.Instance;
+                    if (!task.UserSelectedFileSystemObjects.Contains(target))
+                    {
+                        task.UserSelectedFileSystemObjects.Add(target);
+                    }
+                    arguments.StartedFromFileShredder = true;
+                }
+                else
+                {
+                    ServiceInterface.WriteToLog("Argument ignored: " + arg);
+                }
+            }
+            if (arguments.StartedFromFileShredder)
+            {
+                TasksToExecute.Add(DeleteFilesFoldersTask.Instance);
+            }
+            Constants.CommandLineArgs = arguments;
+        }
+
+        #endregion
     }
 }

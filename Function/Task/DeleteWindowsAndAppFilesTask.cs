@@ -1,20 +1,111 @@
-// SKELETON (part D replaces this file)
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using FunctionCore;
 
 namespace QUALERIO.Function.Task
 {
+    /// <summary>
+    /// Groups the tasks that delete the traces Windows and programs leave behind; it has no
+    /// targets of its own.
+    /// </summary>
     public class DeleteWindowsAndAppFilesTask : BaseTask
     {
-        private DeleteWindowsAndAppFilesTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); }
+        #region Construction
+
+        private DeleteWindowsAndAppFilesTask()
+            : base(new Guid("785C51C1-0E79-4DB8-A24C-10FFB06E2A30"), Strings.DeleteWindowsAndAppFilesTaskName, Strings.DeleteWindowsAndAppFilesTaskDescription)
+        {
+            this.ChildTasks.Add(new DeleteLastOpenedFilesTask(this));
+            this.ChildTasks.Add(new DeletePicturePreviewCacheTask(this));
+            this.ChildTasks.Add(new DeleteTempWindowsFilesTask(this));
+            this.ChildTasks.Add(new DeleteRecyclerTask(this));
+            this.ChildTasks.Add(new DeleteAdobeFlashTask(this));
+            this.ChildTasks.Add(new DeleteDumpsTask(this));
+            this.ChildTasks.Add(new DeleteCheckDiskFilesTask(this));
+            this.ChildTasks.Add(new DeleteFTPAccountsTask(this));
+        }
+
+        /// <summary>The one instance.</summary>
         public static DeleteWindowsAndAppFilesTask Instance { get; } = new DeleteWindowsAndAppFilesTask();
+
+        #endregion
+
+        #region Methods
+
+        internal T Child<T>() where T : BaseTask
+        {
+            return this.ChildTasks.OfType<T>().Single();
+        }
+
+        #endregion
     }
-    public class DeleteLastOpenedFilesTask : BaseTask { private DeleteLastOpenedFilesTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteLastOpenedFilesTask Instance { get; } = new DeleteLastOpenedFilesTask(); }
-    public class DeletePicturePreviewCacheTask : BaseTask { private DeletePicturePreviewCacheTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeletePicturePreviewCacheTask Instance { get; } = new DeletePicturePreviewCacheTask(); }
-    public class DeleteTempWindowsFilesTask : BaseTask { private DeleteTempWindowsFilesTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteTempWindowsFilesTask Instance { get; } = new DeleteTempWindowsFilesTask(); }
-    public class DeleteRecyclerTask : BaseTask { private DeleteRecyclerTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteRecyclerTask Instance { get; } = new DeleteRecyclerTask(); }
-    public class DeleteAdobeFlashTask : BaseTask { private DeleteAdobeFlashTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteAdobeFlashTask Instance { get; } = new DeleteAdobeFlashTask(); }
-    public class DeleteDumpsTask : BaseTask { private DeleteDumpsTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteDumpsTask Instance { get; } = new DeleteDumpsTask(); }
-    public class DeleteCheckDiskFilesTask : BaseTask { private DeleteCheckDiskFilesTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteCheckDiskFilesTask Instance { get; } = new DeleteCheckDiskFilesTask(); }
-    public class DeleteFTPAccountsTask : BaseTask { private DeleteFTPAccountsTask() : base(Guid.NewGuid(), "TODO", "TODO") { throw new NotImplementedException(); } public static DeleteFTPAccountsTask Instance { get; } = new DeleteFTPAccountsTask(); }
+
+    /// <summary>
+    /// Finds the files and folders where Windows and programs keep their traces.
+    /// </summary>
+    internal static class WindowsDataTargets
+    {
+        /// <summary>
+        /// A path below a special folder; null where the system has no such folder.
+        /// </summary>
+        internal static string Folder(Environment.SpecialFolder folder, params string[] parts)
+        {
+            string root = Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
+            return string.IsNullOrEmpty(root) ? null : Path.Combine(new[] { root }.Concat(parts).ToArray());
+        }
+
+        /// <summary>
+        /// The entries of a folder matching <paramref name="pattern"/>; none when it is missing or unreadable.
+        /// </summary>
+        internal static IEnumerable<string> Entries(string folder, string pattern = "*")
+        {
+            try
+            {
+                return folder != null && Directory.Exists(folder) ? Directory.EnumerateFileSystemEntries(folder, pattern).ToList() : Enumerable.Empty<string>();
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Helper.LogException(ex);
+                return Enumerable.Empty<string>();
+            }
+        }
+
+        /// <summary>
+        /// The existing ones of the paths as file or folder targets.
+        /// </summary>
+        internal static IEnumerable<XmlFileSystemObject> Targets(IEnumerable<string> paths)
+        {
+            return paths.Where(p => p != null && (File.Exists(p) || Directory.Exists(p))).Select(Target).ToList();
+        }
+
+        /// <summary>
+        /// A file or folder as a target, with its size.
+        /// </summary>
+        internal static XmlFileSystemObject Target(string path)
+        {
+            bool folder = Directory.Exists(path);
+            var file = new FileInfo(path);
+            return new XmlFileSystemObject
+            {
+                ObjectType = folder ? XmlFileSystemObjectType.Directory : XmlFileSystemObjectType.File,
+                ObjectPath = path,
+                ObjectName = Path.GetFileName(path),
+                Size = folder ? Helper.GetDirectorySize(path, false) : file.Exists ? file.Length : 0
+            };
+        }
+
+        /// <summary>
+        /// The root folders of the ready fixed and removable drives.
+        /// </summary>
+        internal static IEnumerable<string> DriveRoots()
+        {
+            return DriveInfo.GetDrives()
+                .Where(d => (d.DriveType == DriveType.Fixed || d.DriveType == DriveType.Removable) && d.IsReady)
+                .Select(d => d.RootDirectory.FullName)
+                .Distinct()
+                .ToList();
+        }
+    }
 }

@@ -68,17 +68,40 @@ namespace QUALERIO.Function
         /// </summary>
         public static XmlReport Execute(NativeMethods.ESafeEraseMethode method, bool analyseOnly, CancellationToken token)
         {
-            var report = new XmlReport
+            XmlReport report = NewReport<XmlReport>(new Constants.TMethod(method).Name, analyseOnly);
+            Run(report, MarkedForExecution.ToList(), method, analyseOnly, token);
+            if (Settings.Default.AutomaticSaveReports)
+            {
+                report.Save();
+            }
+            LastReport = report;
+            return report;
+        }
+
+        /// <summary>
+        /// A report of this machine and user, starting now.
+        /// </summary>
+        internal static T NewReport<T>(string method, bool analyseOnly) where T : XmlReport, new()
+        {
+            return new T
             {
                 ProductVersion = Constants.AssemblyFileVersion,
                 ComputerName = Environment.MachineName,
                 Username = Settings.Default.AnonymizeReports ? Strings.AnonymousUser : Environment.UserName,
-                DeleteMethod = new Constants.TMethod(method).Name,
+                DeleteMethod = method,
                 AnalyseOnly = analyseOnly,
                 StartTime = DateTime.Now
             };
+        }
+
+        /// <summary>
+        /// Runs <paramref name="tasks"/> into <paramref name="report"/> and concludes it with its end
+        /// time and outcome.
+        /// </summary>
+        internal static void Run(XmlReport report, IList<BaseTask> tasks, NativeMethods.ESafeEraseMethode method, bool analyseOnly, CancellationToken token)
+        {
             ServiceInterface.WriteToLog("Run starts: " + report.DeleteMethod + (analyseOnly ? ", analyse only" : string.Empty));
-            var work = MarkedForExecution.ToList().Select(t => new KeyValuePair<BaseTask, IList<XmlFileSystemObject>>(t, t.PredefinedAndUserTargetObjects)).ToList();
+            var work = tasks.Select(t => new KeyValuePair<BaseTask, IList<XmlFileSystemObject>>(t, t.PredefinedAndUserTargetObjects)).ToList();
             var run = new TaskRun(method, analyseOnly, token, report, work.Sum(w => w.Value.Count), e => ProgressChanged?.Invoke(null, e));
             bool cancelled = false;
             foreach (var item in work)
@@ -121,12 +144,6 @@ namespace QUALERIO.Function
                 report.StatusString = analyseOnly ? Strings.StatusAnalysed : Strings.StatusSuccess;
             }
             ServiceInterface.WriteToLog("Run ends: " + report.StatusString);
-            if (Settings.Default.AutomaticSaveReports)
-            {
-                report.Save();
-            }
-            LastReport = report;
-            return report;
         }
 
         #endregion

@@ -150,12 +150,13 @@ namespace QUALERIO.Function.Xml
         #region Methods
 
         /// <summary>
-        /// Saves the report in the reports folder under a name made of its kind and start time and
-        /// returns the path; a report saved before keeps its file.
+        /// Saves the report in <paramref name="folder"/> (the reports folder when none is given) under
+        /// a name made of its kind and start time and returns the path; a report saved before keeps
+        /// its file name.
         /// </summary>
-        public string Save()
+        public string Save(string folder = null)
         {
-            string folder = ReportsFolder;
+            folder = string.IsNullOrEmpty(folder) ? ReportsFolder : folder;
             Directory.CreateDirectory(folder);
             if (this.FileNameOfReport == null)
             {

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FunctionCore;
+using QUALERIO.Function.Properties;
+using QUALERIO.Function.Task;
+using Xunit;
+
+namespace QUALERIO.Function.Tests
+{
+    public class AnalyserTests
+    {
+        private static string Local => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+
+        private static Analyser.AnalyserResult Analyse(bool browsers, bool windows, bool cancelAtOnce = false)
+        {
+            using var finished = new ManualResetEventSlim();
+            Analyser.AnalyserResult result = null;
+            void OnFinished(object sender, Analyser.AnalyserFinishedEventArgs e)
+            {
+                result = e.Result;
+                finished.Set();
+            }
+            Analyser.AnalyserFinishedWorking += OnFinished;
+            try
+            {
+                Analyser.StartAnalysis(new Analyser.AnalyserParameter { AnalyseForUndeletedInternetFiles = browsers, AnalyseForUndeletedWindowsAndAppFiles = windows, SaveReportFolder = string.Empty });
+                if (cancelAtOnce)
+                {
+                    Analyser.CancelAnalyzeProcess();
+                }
+                Assert.True(finished.Wait(TimeSpan.FromSeconds(60)));
+                return result;
+            }
+            finally
+            {
+                Analyser.AnalyserFinishedWorking -= OnFinished;
+            }
+        }
+
+        [Fact]
+        public void FoundTracesAreReportedAndCleanedWhenQueued()
+        {
+            using var home = new TempHome();
+            string cookies = home.Write(".local/share/Google/Chrome/User Data/Default/Cookies", "chocolate chip");
+            home.Write(".local/share/Google/Chrome/User Data/Last Version", "120.0.1.2");
+            string temp1 = Path.Combine(Path.GetTempPath(), "a.tmp");
+            string temp2 = Path.Combine(Path.GetTempPath(), "dir", "b.tmp");
+            Directory.CreateDirectory(Path.GetDirectoryName(temp2));
+            File.WriteAllText(temp1, "12345");
+            File.WriteAllText(temp2, "1234567");
+            Assert.StartsWith(Local, cookies);
+            DeleteInternetFilesTask.Instance.DetectBrowsers();
+
+            Analyser.AnalyserResult windowsOnly = Analyse(false, true);
+            Assert.DoesNotContain(windowsOnly.Findings, f => f.Task.Parent == DeleteInternetFilesTask.Instance);
+
+            Analyser.AnalyserResult result = Analyse(true, true);
+
+            Assert.Equal(OperationState.Finished, result.State);
+            var cookieFinding = Assert.Single(result.Findings, f => f.Task.Parent == DeleteInternetFilesTask.Instance);
+            Assert.Equal(new Guid("3FA42A6B-496E-41c9-ABF4-BA5CDCCF5093"), cookieFinding.Task.Id);
+            Assert.Equal((1, 14L), (cookieFinding.ObjectCount, cookieFinding.Size));
+            var tempFinding = Assert.Single(result.Findings, f => f.Task == DeleteTempWindowsFilesTask.Instance);
+            Assert.Equal((2, 12L), (tempFinding.ObjectCount, tempFinding.Size));
+            Assert.True(File.Exists(Path.Combine(Settings.Default.ReportsFolder, Analyser.cachedReport.FileNameOfReport)));
+            Assert.Equal(2, Analyser.cachedReport.Tasks.Count);
+
+            foreach (var finding in result.Findings)
+            {
+                TasksToExecute.Add(finding.Task);
+            }
+            TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, CancellationToken.None);
+            Assert.False(File.Exists(cookies));
+            Assert.Empty(Directory.GetFileSystemEntries(Path.GetTempPath()));
+        }
+
+        [Fact]
+        public void CancelledAnalysisEndsCancelled()
+        {
+            using var home = new TempHome();
+            for (int i = 0; i < 3000; i++)
+            {
+                File.WriteAllText(Path.Combine(Path.GetTempPath(), "t" + i + ".tmp"), "x");
+            }
+
+            Analyser.AnalyserResult result = Analyse(true, true, cancelAtOnce: true);
+
+            Assert.Equal(OperationState.Cancelled, result.State);
+            Assert.Equal(OperationState.Cancelled, Analyser._currentAnalyserResult.State);
+        }
+    }
+}

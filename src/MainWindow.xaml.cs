@@ -3,7 +3,6 @@ using FunctionCore;
 using QUALERIO.Controls;
 using QUALERIO.Function;
 using QUALERIO.Pages;
-using QUALERIO.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;

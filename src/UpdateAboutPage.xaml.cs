@@ -1,14 +1,8 @@
 using FunctionCore;
-using FunctionCore.IO_Interface;
-using FunctionCore.Log;
-using FunctionCore.NativeTypes;
-using FunctionCore.Offline;
 using QUALERIO;
 using QUALERIO.Controls;
 using QUALERIO.Function;
-using QUALERIO.Models;
 using QUALERIO.Pages;
-using QUALERIO.Services;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -14,6 +14,8 @@ using System.Windows.Threading;
 
 namespace QUALERIO.Controls
 {
+    using Properties = QUALERIO.Function.Properties;
+
     ///<summary>
     /// Interaction logic for DriveList.xaml
     ///</summary>

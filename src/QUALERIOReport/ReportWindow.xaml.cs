@@ -18,10 +18,7 @@ using System.IO;
 
 using Helper = FunctionCore.Helper;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
-using LogMessageEventArgs = FunctionCore.Logging.LogMessageEventArgs;
 using MessageBox = System.Windows.MessageBox;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 
 namespace QUALERIO.QUALERIOReport
 {
@@ -304,7 +301,7 @@ namespace QUALERIO.QUALERIOReport
                 }
                 catch (Exception ex)
                 {
-                    Helper.LogException(ex);
+                    FunctionCore.Helper.LogException(ex);
                 }
                 // go to report generating
                 Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
@@ -381,7 +378,7 @@ namespace QUALERIO.QUALERIOReport
                 }
                 catch (Exception exception)
                 {
-                    Helper.LogException(exception);
+                    FunctionCore.Helper.LogException(exception);
                     
                     return;
                 }
@@ -397,7 +394,7 @@ namespace QUALERIO.QUALERIOReport
                 // In these environments the WinForms dialog, with the legacy style because
                 // AutoUpgradeEnabled is false, is shown through Dispatcher.Invoke so it runs on
                 // the UI thread.
-                if ((Helper.AmIPE() || Helper.AmIBlueCon()))
+                if ((FunctionCore.Helper.AmIPE() || FunctionCore.Helper.AmIBlueCon()))
                 {
                     var outputFile = new System.Windows.Forms.SaveFileDialog();
                     outputFile.DefaultExt = "*.xlsx";
@@ -419,7 +416,7 @@ namespace QUALERIO.QUALERIOReport
                     }
                     catch(Exception exep)
                     {
-                        Helper.LogException(exep);
+                        FunctionCore.Helper.LogException(exep);
                     }
 
                     file = outputFile.FileName;
@@ -561,7 +558,7 @@ namespace QUALERIO.QUALERIOReport
                 }
                 catch (Exception exc)
                 {
-                    Helper.LogException(exc);
+                    FunctionCore.Helper.LogException(exc);
                 }
             }
         }

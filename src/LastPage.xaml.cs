@@ -119,13 +119,12 @@ namespace QUALERIO
 
         private void OnProgress(object sender, TaskProgressEventArgs e)
         {
-            int done = e.Percent * ClusterRows * ClusterColumns / 100;
-            for (; this.clustersDone < done; this.clustersDone++)
-            {
-                this.clusters.modifyCluster(this.clustersDone % ClusterColumns, this.clustersDone / ClusterColumns, new Cluster { Deleted = true, Name = "\u25A0" });
-            }
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                for (int done = e.Percent * ClusterRows * ClusterColumns / 100; this.clustersDone < done; this.clustersDone++)
+                {
+                    this.clusters.modifyCluster(this.clustersDone % ClusterColumns, this.clustersDone / ClusterColumns, new Cluster { Deleted = true, Name = "\u25A0" });
+                }
                 this.RunProgress.Value = e.Percent;
                 this.TaskTB.Text = e.TaskName;
                 this.ObjectTB.Text = string.Format(PageStrings.ObjectsDone, e.ObjectsDone, e.ObjectsTotal) + "  " + e.CurrentObject;

@@ -122,7 +122,7 @@ namespace QUALERIO.Function.Task
         /// </summary>
         private static void WipeFreeSpace(TaskRun run, string root, long free)
         {
-            string folder = Directory.CreateDirectory(Path.Combine(root, WorkFolderPrefix + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = WorkFolder(root);
             IReadOnlyList<int> passes = Overwriter.Passes(run.Method);
             long filled = 0;
             try
@@ -309,7 +309,7 @@ namespace QUALERIO.Function.Task
         private static void WipeFileRecords(TaskRun run, string root)
         {
             long count = Math.Min(MaximumRecords, FileSystemField(root, 6, MaximumRecords));
-            string folder = Directory.CreateDirectory(Path.Combine(root, WorkFolderPrefix + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = WorkFolder(root);
             var payload = new byte[RecordPayload];
             int made = 0;
             try
@@ -337,6 +337,14 @@ namespace QUALERIO.Function.Task
                 Directory.Delete(folder, true);
             }
             run.Record(root, 0, XmlObjectResult.Erased, string.Format(Strings.FileRecordsWiped, made));
+        }
+
+        /// <summary>
+        /// Creates a folder for the wipe's own files on the volume; the tip wipe leaves such folders out.
+        /// </summary>
+        private static string WorkFolder(string root)
+        {
+            return Directory.CreateDirectory(Path.Combine(root, WorkFolderPrefix + Guid.NewGuid().ToString("N"))).FullName;
         }
 
         #endregion

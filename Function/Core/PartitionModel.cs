@@ -28,7 +28,8 @@ namespace FunctionCore
         /// <summary>
         /// The disks (those of the device list, and one for each volume lying on no disk of it),
         /// each followed by its volumes (the ready fixed and removable drives, linked by
-        /// <see cref="XmlFileSystemObject.DiskId"/>) and its system areas: partitions without a
+        /// <see cref="XmlFileSystemObject.DiskId"/>; a disk without one gets a volume without drive
+        /// root spanning it) and its system areas: partitions without a
         /// volume and, unless <paramref name="hideUnpartitionedAreas"/>, the stretches outside all
         /// partitions. <paramref name="freeSpaceVolumesOnly"/> lists only disks with volumes, and
         /// those without system areas, as free-space wiping needs them. <paramref name="forceReRead"/>
@@ -147,6 +148,11 @@ namespace FunctionCore
                     continue;
                 }
                 list.Add(disk);
+                if (own.Count == 0)
+                {
+                    // A disk without a mounted volume is one region, so that it can be chosen like the others.
+                    own.Add(new XmlFileSystemObject { ObjectType = XmlFileSystemObjectType.Volume, ObjectName = disk.ObjectName, ObjectPath = disk.ObjectPath, Size = disk.Size, DiskId = disk.DiskId, DriveNumber = disk.DriveNumber });
+                }
                 foreach (XmlFileSystemObject volume in own)
                 {
                     volume.BusType = disk.BusType;

@@ -53,7 +53,10 @@ namespace QUALERIO.Function.Tests
             string saved = VolumeTests.WithDiskImages(Path.Combine(home.Root, "disks"));
             try
             {
-                XmlFileSystemObject disk = PartitionModel.partitionCollection(false, true, false, false).Single(o => o.ObjectType == XmlFileSystemObjectType.Disk && o.ObjectPath == image);
+                var listed = PartitionModel.partitionCollection(false, true, false, false).Where(o => o.ObjectPath == image).ToList();
+                XmlFileSystemObject disk = listed.Single(o => o.ObjectType == XmlFileSystemObjectType.Disk);
+                XmlFileSystemObject region = listed.Single(o => o.ObjectType == XmlFileSystemObjectType.Volume);
+                Assert.Equal((disk.DiskId, 0L, (long)ImageSize), (region.DiskId, region.Offset, region.Size));
 
                 XmlReport report = Erase(NativeMethods.ESafeEraseMethode.SingleZeroPass, CancellationToken.None, disk);
 

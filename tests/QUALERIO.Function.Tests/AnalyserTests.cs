@@ -13,7 +13,7 @@ namespace QUALERIO.Function.Tests
     {
         private static string Local => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
-        private static Analyser.AnalyserResult Analyse(bool browsers, bool windows, bool cancelAtOnce = false)
+        private static Analyser.AnalyserResult Analyse(bool browsers, bool windows, bool cancelAtOnce = false, bool freeSpace = false)
         {
             using var finished = new ManualResetEventSlim();
             Analyser.AnalyserResult result = null;
@@ -25,7 +25,7 @@ namespace QUALERIO.Function.Tests
             Analyser.AnalyserFinishedWorking += OnFinished;
             try
             {
-                Analyser.StartAnalysis(new Analyser.AnalyserParameter { AnalyseForUndeletedInternetFiles = browsers, AnalyseForUndeletedWindowsAndAppFiles = windows, SaveReportFolder = string.Empty });
+                Analyser.StartAnalysis(new Analyser.AnalyserParameter { AnalyseForUndeletedInternetFiles = browsers, AnalyseForUndeletedWindowsAndAppFiles = windows, AnalyseSettingForUnsafeDeletedFiles = freeSpace, SaveReportFolder = string.Empty });
                 if (cancelAtOnce)
                 {
                     Analyser.CancelAnalyzeProcess();
@@ -74,6 +74,22 @@ namespace QUALERIO.Function.Tests
             TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, CancellationToken.None);
             Assert.False(File.Exists(cookies));
             Assert.Empty(Directory.GetFileSystemEntries(Path.GetTempPath()));
+        }
+
+        [Fact]
+        public void FreeSpaceOfEachVolumeIsFoundForWiping()
+        {
+            using var volume = new LoopVolume();
+            using var home = new TempHome();
+
+            Analyser.AnalyserResult result = Analyse(false, false, freeSpace: true);
+
+            var finding = Assert.Single(result.Findings);
+            Assert.Same(FreeSpaceWipingTask.Instance, finding.Task);
+            Assert.Contains(FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects, v => v.ObjectMnemonicName == volume.MountPoint);
+            var listed = Analyser.cachedReport.Tasks.Single().Objects.Single(o => o.Path == volume.MountPoint);
+            Assert.Equal(new DriveInfo(volume.MountPoint).TotalFreeSpace, listed.Size);
+            FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects.Clear();
         }
 
         [Fact]

@@ -61,7 +61,8 @@ namespace FunctionCore
                     {
                         continue;
                     }
-                    volume.ObjectName = string.IsNullOrEmpty(drive.VolumeLabel) ? drive.Name : drive.VolumeLabel;
+                    // Named as the pages read it: the drive root first, then the label, such as "X:\(Boot)".
+                    volume.ObjectName = drive.Name + (string.IsNullOrEmpty(drive.VolumeLabel) ? string.Empty : "(" + drive.VolumeLabel + ")");
                     volume.Size = drive.TotalSize;
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
@@ -72,7 +73,7 @@ namespace FunctionCore
                 bool solid = false;
                 bool writable = true;
                 string diskPath = drive.Name;
-                string diskName = drive.Name;
+                string diskName = volume.ObjectName;
                 long diskSize = volume.Size;
                 var diskPartitions = new List<long[]>();
                 mounts.TryGetValue(drive.Name, out string[] mount);

@@ -120,6 +120,7 @@ namespace QUALERIO.Function.Tests
                 XmlFileSystemObject disk = all.Single(o => o.ObjectType == XmlFileSystemObjectType.Disk && o.ObjectPath == volume.Image);
                 XmlFileSystemObject mounted = all.Single(o => o.ObjectMnemonicName == volume.MountPoint);
                 Assert.Equal((XmlFileSystemObjectType.Volume, disk.DiskId, new FileInfo(volume.Image).Length, 0L), (mounted.ObjectType, mounted.DiskId, mounted.Size, mounted.Offset));
+                Assert.StartsWith(volume.MountPoint, mounted.ObjectName);
                 Assert.DoesNotContain(all, o => o.ObjectType == XmlFileSystemObjectType.SystemArea && o.DiskId == disk.DiskId);
                 XmlFileSystemObject system = all.Single(o => o.ObjectType == XmlFileSystemObjectType.Volume && o.ObjectMnemonicName == "/");
                 Assert.True(system.IsSystemDrive && system.IsOnlyDestructableOffline && all.Single(o => o.ObjectType == XmlFileSystemObjectType.Disk && o.DiskId == system.DiskId).IsOnlyDestructableOffline);

@@ -24,7 +24,7 @@ namespace FunctionCore
 
         /// <summary>
         /// Fills <see cref="Constants.CommandLineArgs"/> from the program's arguments: <c>/silent</c>
-        /// (or <c>-silent</c>) runs the queue without asking; every argument naming an existing file
+        /// (or <c>-silent</c>) opens the method page at once to run the queue; every argument naming an existing file
         /// or folder is a target handed over by the file shredder and is queued for shredding.
         /// Other arguments are ignored.
         /// </summary>
@@ -39,15 +39,7 @@ namespace FunctionCore
                 }
                 else if (!string.IsNullOrWhiteSpace(arg) && (File.Exists(arg) || Directory.Exists(arg)))
                 {
-                    string path = Path.GetFullPath(arg);
-                    bool folder = Directory.Exists(path);
-                    var target = new XmlFileSystemObject
-                    {
-                        ObjectType = folder ? XmlFileSystemObjectType.Directory : XmlFileSystemObjectType.File,
-                        ObjectName = Path.GetFileName(path),
-                        ObjectPath = path,
-                        Size = folder ? 0 : new FileInfo(path).Length
-                    };
+                    XmlFileSystemObject target = XmlFileSystemObject.FromPath(Path.GetFullPath(arg));
                     var task = DeleteFilesFoldersTask.Instance;
                     if (!task.UserSelectedFileSystemObjects.Contains(target))
                     {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace FunctionCore
 {
@@ -106,6 +109,34 @@ namespace FunctionCore
 
         /// <summary>Byte offset of a volume or area on its disk.</summary>
         public long Offset { get; set; }
+
+        #endregion
+
+        #region Factories
+
+        /// <summary>
+        /// A file or folder as a target, with its size.
+        /// </summary>
+        internal static XmlFileSystemObject FromPath(string path)
+        {
+            bool folder = System.IO.Directory.Exists(path);
+            var file = new FileInfo(path);
+            return new XmlFileSystemObject
+            {
+                ObjectType = folder ? XmlFileSystemObjectType.Directory : XmlFileSystemObjectType.File,
+                ObjectPath = path,
+                ObjectName = Path.GetFileName(path),
+                Size = folder ? Helper.GetDirectorySize(path, false) : file.Exists ? file.Length : 0
+            };
+        }
+
+        /// <summary>
+        /// The existing ones of the paths as file or folder targets.
+        /// </summary>
+        internal static IEnumerable<XmlFileSystemObject> FromExistingPaths(IEnumerable<string> paths)
+        {
+            return paths.Where(p => p != null && (System.IO.File.Exists(p) || System.IO.Directory.Exists(p))).Select(FromPath).ToList();
+        }
 
         #endregion
 

@@ -28,7 +28,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return WindowsDataTargets.Targets(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "#SharedObjects"))
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "#SharedObjects"))
                 .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "macromedia.com", "support", "flashplayer", "sys"))));
         }
 

@@ -29,7 +29,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return WindowsDataTargets.Targets(WindowsDataTargets.DriveRoots().SelectMany(root => WindowsDataTargets.Entries(root)).Where(IsCheckDiskFragment));
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.DriveRoots().SelectMany(root => WindowsDataTargets.Entries(root)).Where(IsCheckDiskFragment));
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return WindowsDataTargets.Targets(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "CrashDumps"))
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "CrashDumps"))
                 .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "Minidump")))
                 .Concat(new[] { WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "MEMORY.DMP") }));
         }

@@ -29,7 +29,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return WindowsDataTargets.Targets(new[]
+            return XmlFileSystemObject.FromExistingPaths(new[]
             {
                 WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "filezilla", "sitemanager.xml"),
                 WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "filezilla", "recentservers.xml"),

@@ -180,17 +180,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            foreach (string path in this.profiles().SelectMany(p => this.entries.Select(e => Path.Combine(p, e))))
-            {
-                if (Directory.Exists(path))
-                {
-                    yield return new XmlFileSystemObject { ObjectType = XmlFileSystemObjectType.Directory, ObjectPath = path, ObjectName = Path.GetFileName(path), Size = Helper.GetDirectorySize(path, false) };
-                }
-                else if (File.Exists(path))
-                {
-                    yield return new XmlFileSystemObject { ObjectType = XmlFileSystemObjectType.File, ObjectPath = path, ObjectName = Path.GetFileName(path), Size = new FileInfo(path).Length };
-                }
-            }
+            return XmlFileSystemObject.FromExistingPaths(this.profiles().SelectMany(p => this.entries.Select(e => Path.Combine(p, e))));
         }
 
         #endregion

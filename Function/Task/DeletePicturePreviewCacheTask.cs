@@ -29,7 +29,7 @@ namespace QUALERIO.Function.Task
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
             string explorer = WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "Microsoft", "Windows", "Explorer");
-            return WindowsDataTargets.Targets(WindowsDataTargets.Entries(explorer, "thumbcache_*.db")
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(explorer, "thumbcache_*.db")
                 .Concat(WindowsDataTargets.Entries(explorer, "iconcache_*.db"))
                 .Concat(new[] { WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "IconCache.db") }));
         }

@@ -31,17 +31,17 @@ namespace QUALERIO.Function.Task
         {
             foreach (string entry in ManagedMethods.ListTrashFiles(false))
             {
-                yield return WindowsDataTargets.Target(entry);
+                yield return XmlFileSystemObject.FromPath(entry);
                 string info = Path.Combine(ManagedMethods.TrashFolder("info"), Path.GetFileName(entry) + ".trashinfo");
                 if (File.Exists(info))
                 {
-                    yield return WindowsDataTargets.Target(info);
+                    yield return XmlFileSystemObject.FromPath(info);
                 }
             }
             string sizes = ManagedMethods.TrashFolder("directorysizes");
             if (File.Exists(sizes))
             {
-                yield return WindowsDataTargets.Target(sizes);
+                yield return XmlFileSystemObject.FromPath(sizes);
             }
         }
 

@@ -29,7 +29,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return WindowsDataTargets.Targets(WindowsDataTargets.Entries(Path.GetTempPath())
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(Path.GetTempPath())
                 .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "Temp"))));
         }
 

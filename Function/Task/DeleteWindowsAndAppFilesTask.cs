@@ -73,30 +73,6 @@ namespace QUALERIO.Function.Task
         }
 
         /// <summary>
-        /// The existing ones of the paths as file or folder targets.
-        /// </summary>
-        internal static IEnumerable<XmlFileSystemObject> Targets(IEnumerable<string> paths)
-        {
-            return paths.Where(p => p != null && (File.Exists(p) || Directory.Exists(p))).Select(Target).ToList();
-        }
-
-        /// <summary>
-        /// A file or folder as a target, with its size.
-        /// </summary>
-        internal static XmlFileSystemObject Target(string path)
-        {
-            bool folder = Directory.Exists(path);
-            var file = new FileInfo(path);
-            return new XmlFileSystemObject
-            {
-                ObjectType = folder ? XmlFileSystemObjectType.Directory : XmlFileSystemObjectType.File,
-                ObjectPath = path,
-                ObjectName = Path.GetFileName(path),
-                Size = folder ? Helper.GetDirectorySize(path, false) : file.Exists ? file.Length : 0
-            };
-        }
-
-        /// <summary>
         /// The root folders of the ready fixed and removable drives.
         /// </summary>
         internal static IEnumerable<string> DriveRoots()

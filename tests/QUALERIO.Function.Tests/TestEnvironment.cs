@@ -23,6 +23,7 @@ namespace QUALERIO.Function.Tests
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(home, true);
         }
     }
 

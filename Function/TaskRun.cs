@@ -165,12 +165,13 @@ namespace QUALERIO.Function
         public void ShredFile(string path)
         {
             this.Token.ThrowIfCancellationRequested();
-            if (!File.Exists(path) && !IsLink(path))
+            bool link = IsLink(path);
+            if (!File.Exists(path) && !link)
             {
                 this.Record(path, 0, XmlObjectResult.Skipped, Strings.ObjectNotFound);
                 return;
             }
-            long size = IsLink(path) ? 0 : new FileInfo(path).Length;
+            long size = link ? 0 : new FileInfo(path).Length;
             if (this.AnalyseOnly)
             {
                 this.Record(path, size, XmlObjectResult.Found);
@@ -178,7 +179,7 @@ namespace QUALERIO.Function
             }
             try
             {
-                if (IsLink(path))
+                if (link)
                 {
                     File.Delete(path);
                     this.Record(path, 0, XmlObjectResult.Erased);

@@ -32,7 +32,21 @@ namespace QUALERIO
             InitializeComponent();
             model = new FilesCollectionViewModel();
             this.DataContext = model;
-
+            // Paths handed over by the file shredder without /silent are not queued; they become the rows.
+            if (FunctionCore.Constants.CommandLineArgs.StartedFromFileShredder && Function.TasksToExecute.Count == 0)
+            {
+                foreach (var target in DeleteFilesFolders.Instance.UserSelectedFileSystemObjects)
+                {
+                    if (target.ObjectType == FunctionCore.XmlFileSystemObjectType.Directory)
+                    {
+                        model.AddFolderToList(target.ObjectPath);
+                    }
+                    else
+                    {
+                        model.AddFileToList(target.ObjectPath);
+                    }
+                }
+            }
 
             //Add BackgroundWorker
             this.backgroundWorker.WorkerSupportsCancellation = true;

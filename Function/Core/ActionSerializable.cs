@@ -38,7 +38,7 @@ namespace FunctionCore
         /// <summary>
         /// Loads the delete list at <paramref name="path"/>: queues its tasks with their targets
         /// (replacing the targets chosen before), sets its method as the standard method and
-        /// <see cref="SaveReport"/>. A list that cannot be read or has a wrong entry queues nothing
+        /// <see cref="SaveReport"/>, which also sets whether the run saves its report. A list that cannot be read or has a wrong entry queues nothing
         /// and gives false.
         /// </summary>
         public static bool LoadDeleteListFromFile(string path)
@@ -98,6 +98,7 @@ namespace FunctionCore
             }
             Settings.Default.StandardMethod = method.ToString();
             SaveReport = saveReport;
+            Settings.Default.AutomaticSaveReports = saveReport;
             ServiceInterface.WriteToLog("Delete list loaded: " + path);
             return true;
         }

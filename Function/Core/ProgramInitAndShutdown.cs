@@ -25,8 +25,8 @@ namespace FunctionCore
         /// <summary>
         /// Fills <see cref="Constants.CommandLineArgs"/> from the program's arguments: <c>/silent</c>
         /// (or <c>-silent</c>) opens the method page at once to run the queue; every argument naming an existing file
-        /// or folder is a target handed over by the file shredder and is queued for shredding.
-        /// Other arguments are ignored.
+        /// or folder is a target handed over by the file shredder, put on <see cref="DeleteFilesFoldersTask"/> and,
+        /// with <c>/silent</c>, queued for shredding (without it the file page lists it). Other arguments are ignored.
         /// </summary>
         public static void ReadArguments(string[] args)
         {
@@ -52,7 +52,7 @@ namespace FunctionCore
                     ServiceInterface.WriteToLog("Argument ignored: " + arg);
                 }
             }
-            if (arguments.StartedFromFileShredder)
+            if (arguments.StartedFromFileShredder && arguments.StartInSilentMode)
             {
                 TasksToExecute.Add(DeleteFilesFoldersTask.Instance);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FunctionCore;
 using QUALERIO.Function.Properties;
 using QUALERIO.Function.Task;
@@ -10,9 +11,9 @@ namespace QUALERIO.Function.Tests
 {
     public class StartupTests
     {
-        private static string DeleteList(string method, string tasks)
+        private static string DeleteList(string method, string tasks, string saveReport = "true")
         {
-            return "<DeleteList Method=\"" + method + "\" SaveReport=\"true\">" + tasks + "</DeleteList>";
+            return "<DeleteList Method=\"" + method + "\" SaveReport=\"" + saveReport + "\">" + tasks + "</DeleteList>";
         }
 
         private static string FilesTask(params string[] paths)
@@ -37,6 +38,27 @@ namespace QUALERIO.Function.Tests
                 Assert.All(targets, t => Assert.Equal(XmlFileSystemObjectType.File, t.ObjectType));
                 Assert.Equal(NativeMethods.ESafeEraseMethode.BSIPass, Enum.Parse<NativeMethods.ESafeEraseMethode>(Settings.Default.StandardMethod));
                 Assert.True(ActionSerializable.SaveReport);
+            }
+            finally
+            {
+                DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects.Clear();
+            }
+        }
+
+        [Fact]
+        public void DeleteListDecidesWhetherItsRunSavesAReport()
+        {
+            using var home = new TempHome();
+            try
+            {
+                foreach (string save in new[] { "false", "true" })
+                {
+                    string list = home.Write("list.qdl", DeleteList("SingleZeroPass", FilesTask(home.Write("data/a.txt", "alpha")), save));
+                    Assert.True(ActionSerializable.LoadDeleteListFromFile(list));
+                    TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, CancellationToken.None);
+                    string reports = Settings.Default.ReportsFolder;
+                    Assert.Equal(save == "true" ? 1 : 0, Directory.Exists(reports) ? Directory.GetFiles(reports).Length : 0);
+                }
             }
             finally
             {
@@ -104,6 +126,26 @@ namespace QUALERIO.Function.Tests
                 Assert.Same(DeleteFilesFoldersTask.Instance, TasksToExecute.MarkedForExecution.Single());
                 var targets = DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects;
                 Assert.Equal(new[] { (file, XmlFileSystemObjectType.File), (folder, XmlFileSystemObjectType.Directory) }, targets.Select(t => (t.ObjectPath, t.ObjectType)));
+            }
+            finally
+            {
+                DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects.Clear();
+                Constants.CommandLineArgs = new CommandLineArguments();
+            }
+        }
+
+        [Fact]
+        public void ShredderPathsWithoutSilentStayOnTheTaskForTheFilePage()
+        {
+            using var home = new TempHome();
+            string a = home.Write("data/a.txt", "alpha");
+            string c = home.Write("data/c.txt", "charlie");
+            try
+            {
+                ProgramInitAndShutdown.ReadArguments(new[] { a, c });
+
+                Assert.True(Constants.CommandLineArgs.StartedFromFileShredder && TasksToExecute.Count == 0);
+                Assert.Equal(new[] { a, c }, DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects.Select(t => t.ObjectPath));
             }
             finally
             {

@@ -46,6 +46,7 @@ namespace QUALERIO.Function
         private int listed;
         private XmlReportTask current;
         private string currentTaskName;
+        private (double Start, double Width) span = (0, 1);
 
         #endregion
 
@@ -84,6 +85,7 @@ namespace QUALERIO.Function
         internal void BeginTask(BaseTask task)
         {
             this.currentTaskName = task.Name;
+            this.span = (0, 1);
             this.current = new XmlReportTask { Id = task.Id, Name = task.Name, Status = XmlReportStatus.Success };
             this.Report.Tasks.Add(this.current);
         }
@@ -134,6 +136,7 @@ namespace QUALERIO.Function
         internal void TargetDone(string target)
         {
             this.objectsDone++;
+            this.span = (0, 1);
             this.ReportProgress(target, 0);
         }
 
@@ -194,7 +197,8 @@ namespace QUALERIO.Function
                     }
                     long length = stream.Length;
                     int passes = Overwriter.Passes(this.Method).Count;
-                    Overwriter.Overwrite(stream, 0, length, this.Method, this.Token, written => this.ReportProgress(path, length == 0 ? 1 : (double)written / (length * passes)));
+                    // A stop waits for the file at work, so no file is left half overwritten.
+                    Overwriter.Overwrite(stream, 0, length, this.Method, CancellationToken.None, written => this.ReportProgress(path, this.span.Start + this.span.Width * (length == 0 ? 1 : (double)written / (length * passes))));
                     stream.SetLength(0);
                     stream.Flush(true);
                 }
@@ -210,7 +214,7 @@ namespace QUALERIO.Function
             {
                 throw;
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (Exception ex)
             {
                 this.Record(path, size, XmlObjectResult.Failed, ex.Message);
             }
@@ -218,7 +222,7 @@ namespace QUALERIO.Function
 
         /// <summary>
         /// Shreds every file below a folder, then renames and removes the folders bottom up.
-        /// Analysing only, the files are listed.
+        /// Analysing only, the files are listed. Each entry gets its share of the folder's progress.
         /// </summary>
         public void ShredDirectory(string path)
         {
@@ -233,8 +237,11 @@ namespace QUALERIO.Function
                 this.Record(path, 0, XmlObjectResult.Failed, ex.Message);
                 return;
             }
-            foreach (string entry in entries)
+            (double Start, double Width) share = (this.span.Start, this.span.Width / Math.Max(1, entries.Count));
+            for (int i = 0; i < entries.Count; i++)
             {
+                string entry = entries[i];
+                this.span = (share.Start + i * share.Width, share.Width);
                 if (Directory.Exists(entry) && !IsLink(entry))
                 {
                     this.ShredDirectory(entry);
@@ -335,8 +342,10 @@ namespace QUALERIO.Function
         }
 
         /// <summary>
-        /// Renames a file or folder to a random name of the same length in its folder, so the old
-        /// name is not left in the file system; returns the new path.
+        /// Renames a file or folder to a random name of the same length in its folder, so the entry
+        /// removed after it no longer carries the old name; the file system may still hold the old
+        /// name elsewhere (ext4 in its journal and in a shredded folder's freed directory blocks).
+        /// Returns the new path.
         /// </summary>
         private static string RenameToRandom(string path)
         {

@@ -22,9 +22,6 @@ namespace QUALERIO.Function
         /// <summary>Number of queued tasks.</summary>
         public static int Count => MarkedForExecution.Count;
 
-        /// <summary>The report of the last run, null before the first.</summary>
-        public static XmlReport LastReport { get; private set; }
-
         /// <summary>Raised from the running thread while the queue runs.</summary>
         public static event EventHandler<TaskProgressEventArgs> ProgressChanged;
 
@@ -63,8 +60,9 @@ namespace QUALERIO.Function
         /// <summary>
         /// Runs every queued task with <paramref name="method"/>, or, when <paramref name="analyseOnly"/>,
         /// lists what they would erase. A stop through <paramref name="token"/> ends the run after the
-        /// object at work and leaves the rest untouched. Returns the report, which is saved in the
-        /// reports folder when the settings ask for it.
+        /// file at work (a drive or free-space wipe stops at once and is reported not completed),
+        /// marks the task it cut short cancelled and leaves the rest untouched. Returns the report,
+        /// which is saved in the reports folder when the settings ask for it.
         /// </summary>
         public static XmlReport Execute(NativeMethods.ESafeEraseMethode method, bool analyseOnly, CancellationToken token)
         {
@@ -74,7 +72,6 @@ namespace QUALERIO.Function
             {
                 report.Save();
             }
-            LastReport = report;
             return report;
         }
 
@@ -106,6 +103,11 @@ namespace QUALERIO.Function
             bool cancelled = false;
             foreach (var item in work)
             {
+                if (token.IsCancellationRequested)
+                {
+                    cancelled = true;
+                    break;
+                }
                 run.BeginTask(item.Key);
                 try
                 {
@@ -113,6 +115,7 @@ namespace QUALERIO.Function
                 }
                 catch (OperationCanceledException)
                 {
+                    report.Tasks.Last().Status = XmlReportStatus.Cancelled;
                     cancelled = true;
                     break;
                 }

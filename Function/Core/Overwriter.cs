@@ -90,17 +90,6 @@ namespace FunctionCore
             return passes;
         }
 
-        /// <summary>
-        /// Overwrites a whole file in place with every pass of the method. Returns the number of passes made.
-        /// </summary>
-        public static int OverwriteFile(string path, NativeMethods.ESafeEraseMethode method, CancellationToken token, Action<long> written = null)
-        {
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.None, 4096, FileOptions.WriteThrough))
-            {
-                return Overwrite(stream, 0, stream.Length, method, token, written);
-            }
-        }
-
         #endregion
     }
 }

@@ -82,6 +82,11 @@ namespace QUALERIO.Function.Task
                     run.Record(label, length, XmlObjectResult.Erased);
                 }
             }
+            catch (OperationCanceledException)
+            {
+                run.Record(label, target.Size, XmlObjectResult.Failed, Strings.ObjectNotCompleted);
+                throw;
+            }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 run.Record(label, target.Size, XmlObjectResult.Failed, ex.Message);

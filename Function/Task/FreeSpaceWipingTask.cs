@@ -107,6 +107,11 @@ namespace QUALERIO.Function.Task
                             WipeFileRecords(run, root);
                         }
                     }
+                    catch (OperationCanceledException)
+                    {
+                        run.Record(root, 0, XmlObjectResult.Failed, Strings.ObjectNotCompleted);
+                        throw;
+                    }
                     catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                     {
                         run.Record(root, 0, XmlObjectResult.Failed, ex.Message);

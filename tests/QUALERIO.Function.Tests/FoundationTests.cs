@@ -22,7 +22,7 @@ namespace QUALERIO.Function.Tests
         }
 
         [Fact]
-        public void EachMethodMakesItsPassesAndLeavesTheLastPassInTheFile()
+        public void EachMethodMakesItsPassesAndLeavesTheLastPassInTheStream()
         {
             foreach (NativeMethods.ESafeEraseMethode method in Enum.GetValues(typeof(NativeMethods.ESafeEraseMethode)).Cast<NativeMethods.ESafeEraseMethode>().Distinct())
             {
@@ -50,21 +50,6 @@ namespace QUALERIO.Function.Tests
                     }
                 }
                 Assert.Equal(stream.Passes[cycles - 1], stream.ToArray());
-
-                string file = Path.GetTempFileName();
-                File.WriteAllBytes(file, original);
-                Overwriter.OverwriteFile(file, method, CancellationToken.None);
-                byte[] after = File.ReadAllBytes(file);
-                File.Delete(file);
-                Assert.Equal(original.Length, after.Length);
-                if (passes[cycles - 1] != Overwriter.RandomPass)
-                {
-                    Assert.All(after, b => Assert.Equal((byte)passes[cycles - 1], b));
-                }
-                else
-                {
-                    Assert.NotEqual(original, after);
-                }
             }
         }
 

@@ -79,10 +79,10 @@ namespace QUALERIO.Function.Tests
         }
 
         [Fact]
-        public void StopMidRunLeavesTheRestUntouchedAndTheReportSaysCancelled()
+        public void StopFinishesTheFileAtWorkLeavesTheRestAndMarksTheTaskCancelled()
         {
             using var home = new TempHome();
-            var files = Enumerable.Range(1, 5).Select(i => home.Write("f" + i + ".txt", "content " + i)).ToArray();
+            var files = Enumerable.Range(1, 5).Select(i => home.Write("f" + i + ".txt", i == 1 ? new string('x', 3 << 20) : "content " + i)).ToArray();
             DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects.Clear();
             foreach (string file in files)
             {
@@ -92,10 +92,7 @@ namespace QUALERIO.Function.Tests
             using var stop = new CancellationTokenSource();
             void OnProgress(object sender, TaskProgressEventArgs e)
             {
-                if (e.ObjectsDone >= 1)
-                {
-                    stop.Cancel();
-                }
+                stop.Cancel();
             }
             TasksToExecute.ProgressChanged += OnProgress;
             try
@@ -103,7 +100,9 @@ namespace QUALERIO.Function.Tests
                 XmlReport report = TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleRandomPass, false, stop.Token);
 
                 Assert.Equal(XmlReportStatus.Cancelled, report.Status);
+                Assert.Equal(XmlReportStatus.Cancelled, report.Tasks.Single().Status);
                 Assert.False(File.Exists(files[0]));
+                Assert.Equal(new[] { (files[0], XmlObjectResult.Erased) }, report.Tasks.Single().Objects.Select(o => (o.Path, o.Result)));
                 for (int i = 1; i < files.Length; i++)
                 {
                     Assert.Equal("content " + (i + 1), File.ReadAllText(files[i]));
@@ -114,6 +113,48 @@ namespace QUALERIO.Function.Tests
                 TasksToExecute.ProgressChanged -= OnProgress;
                 DeleteFilesFoldersTask.Instance.UserSelectedFileSystemObjects.Clear();
             }
+        }
+
+        [Fact]
+        public void AnObjectThatCannotBeShreddedFailsAloneAndTheTaskGoesOn()
+        {
+            using var home = new TempHome();
+            string a = home.Write("work/a.txt", "alpha");
+            string fifo = Path.Combine(home.Root, "work", "m.fifo");
+            LoopVolume.Run("mkfifo", fifo);
+            string z = home.Write("work/z.txt", "zulu");
+
+            XmlReport report = Run(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, Path.Combine(home.Root, "work"));
+
+            Assert.False(File.Exists(a));
+            Assert.False(File.Exists(z));
+            XmlReportObject failed = report.Tasks.Single().Objects.Single(o => o.Path == fifo);
+            Assert.Equal(XmlObjectResult.Failed, failed.Result);
+            Assert.NotEmpty(failed.Message);
+        }
+
+        [Fact]
+        public void ProgressOverAFolderNeverGoesBack()
+        {
+            using var home = new TempHome();
+            foreach (string name in new[] { "a", "b", "c" })
+            {
+                home.Write("folder/" + name, "data " + name);
+            }
+            var percents = new List<int>();
+            void OnProgress(object sender, TaskProgressEventArgs e) => percents.Add(e.Percent);
+            TasksToExecute.ProgressChanged += OnProgress;
+            try
+            {
+                Run(NativeMethods.ESafeEraseMethode.SolidMode, false, Path.Combine(home.Root, "folder"));
+            }
+            finally
+            {
+                TasksToExecute.ProgressChanged -= OnProgress;
+            }
+
+            Assert.Equal(percents.OrderBy(p => p), percents);
+            Assert.Equal(100, percents.Last());
         }
 
         [Fact]

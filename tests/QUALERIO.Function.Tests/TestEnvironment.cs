@@ -130,7 +130,7 @@ namespace QUALERIO.Function.Tests
             return haystack.AsSpan().IndexOf(needle) >= 0;
         }
 
-        private static void Run(string command, string arguments)
+        internal static void Run(string command, string arguments)
         {
             using var process = Process.Start(new ProcessStartInfo(command, arguments) { RedirectStandardError = true, RedirectStandardOutput = true });
             string error = process.StandardError.ReadToEnd();

@@ -190,6 +190,13 @@ namespace QUALERIO
                 catch (ArgumentOutOfRangeException) { }
             }
 
+            // Analyse-only is offered only where EnableAnalyzeButton allows it, and is off otherwise.
+            chkAnalyzeOnly.IsEnabled = EnableAnalyzeButton();
+            if (!chkAnalyzeOnly.IsEnabled)
+            {
+                chkAnalyzeOnly.IsChecked = false;
+            }
+
             // Selects the configured standard method again. Unlike SetMethod, this does not skip
             // "SolidErase", so that entry can end up selected.
             foreach (Constants.TMethod method in SetCurrentMethod.Items)

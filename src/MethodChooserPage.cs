@@ -190,12 +190,7 @@ namespace QUALERIO
                 catch (ArgumentOutOfRangeException) { }
             }
 
-            // Analyse-only is offered only where EnableAnalyzeButton allows it, and is off otherwise.
             chkAnalyzeOnly.IsEnabled = EnableAnalyzeButton();
-            if (!chkAnalyzeOnly.IsEnabled)
-            {
-                chkAnalyzeOnly.IsChecked = false;
-            }
 
             // Selects the configured standard method again. Unlike SetMethod, this does not skip
             // "SolidErase", so that entry can end up selected.

@@ -129,6 +129,14 @@ namespace QUALERIO.Function.Xml
         [XmlIgnore]
         public string FileNameOfReport { get; set; }
 
+        /// <summary>Place and date line below the exported report while the settings ask for it; empty otherwise.</summary>
+        [XmlIgnore]
+        public string PlaceAndDateLine => Settings.Default.ShowLocationAndSignatureOnReports ? Strings.ReportPlaceAndDateLine : string.Empty;
+
+        /// <summary>Signature line below the exported report while the settings ask for it; empty otherwise.</summary>
+        [XmlIgnore]
+        public string SignatureLine => Settings.Default.ShowLocationAndSignatureOnReports ? Strings.ReportSignatureLine : string.Empty;
+
         /// <summary>
         /// The reports folder of the settings; the default folder, stored in the settings, when none is set.
         /// </summary>

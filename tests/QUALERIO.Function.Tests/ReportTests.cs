@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ClosedXML.Excel;
+using ClosedXML.Report;
 using FunctionCore;
 using QUALERIO.Function.Properties;
 using QUALERIO.Function.Task;
@@ -72,6 +74,28 @@ namespace QUALERIO.Function.Tests
             Assert.True(DeleteReportsTask.Instance.DeleteReportList(lite));
             Assert.False(File.Exists(lite.FullPath));
             Assert.Equal(new[] { older.FileNameOfReport }, XmlReportLite.ListReports().Select(r => r.FileName));
+        }
+
+        [Fact]
+        public void ExcelExportHasPlaceAndSignatureLinesOnlyWhileTheSettingIsOn()
+        {
+            using var home = new TempHome();
+            string path = new XmlReport { StartTime = DateTime.Now, Tasks = { new XmlReportTask { Name = "first" }, new XmlReportTask { Name = "last" } } }.Save();
+            string file = Path.Combine(home.Root, "export.xlsx");
+            foreach (bool on in new[] { true, false })
+            {
+                Settings.Default.ShowLocationAndSignatureOnReports = on;
+                using (var report = new XLTemplate(Path.Combine(AppContext.BaseDirectory, "ReportTemplate.xlsx")))
+                {
+                    report.AddVariable(new ReportContent(path).Report);
+                    report.Generate();
+                    report.SaveAs(file);
+                }
+                using var book = new XLWorkbook(file);
+                int Row(string text) => book.Worksheet(1).CellsUsed().FirstOrDefault(c => c.GetString() == text)?.Address.RowNumber ?? 0;
+                Assert.Equal(on, Row(Strings.ReportPlaceAndDateLine) > Row("last"));
+                Assert.Equal(on, Row(Strings.ReportSignatureLine) > Row("last"));
+            }
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using FunctionCore;
+using QUALERIO.Controls;
 using QUALERIO.Function.Task;
+using QUALERIO.Pages;
 
 namespace QUALERIO
 {
@@ -52,7 +55,35 @@ namespace QUALERIO
             creatingInstances = true;
             System.Threading.Tasks.Task.Run(() => CreateInstances());
 
-            new QUALERIO.MainWindow().Show();
+            var mainWindow = new QUALERIO.MainWindow();
+            // Like the update page, no check in BlueCon or Windows PE; it starts once the splash is closed.
+            if (QUALERIO.Function.Properties.Settings.Default.StartLiveUpdateOnStart && !FunctionCore.Helper.AmIBlueCon() && !FunctionCore.Helper.AmIPE())
+            {
+                mainWindow.Loaded += (s, a) => CheckForUpdatesOnStart();
+            }
+            mainWindow.Show();
+        }
+
+        /// <summary>
+        /// Runs the update page's check in the background and tells the user, with the update page's
+        /// texts, only when an update or an upgrade is on offer.
+        /// </summary>
+        private static void CheckForUpdatesOnStart()
+        {
+            var worker = new BackgroundWorker();
+            worker.DoWork += UpdateAboutPage.StartMELREVOThread;
+            worker.RunWorkerCompleted += (sender, e) =>
+            {
+                string offer = !UpdateAboutPage.success ? null
+                    : UpdateAboutPage.updateAvailable ? PageStrings.UpdateAvailable
+                    : UpdateAboutPage.upgradeAvailable ? PageStrings.NoUpdateAvailableButUpgrade
+                    : UpdateAboutPage.bothAvailable ? PageStrings.UpdateAndUpgradeAvailable : null;
+                if (offer != null)
+                {
+                    new CustomMessageWindow(offer).ShowDialog();
+                }
+            };
+            worker.RunWorkerAsync();
         }
 
         /// <summary>

@@ -537,6 +537,34 @@ Function.Properties.Settings.Default.LastPostition = new System.Drawing.Point((i
 Function.Properties.Settings.Default.Save();
 }
 /// <summary>
+/// The program's icon in the notification area, shown while the window is minimised there
+/// </summary>
+private System.Windows.Forms.NotifyIcon trayIcon;
+/// <summary>
+/// With MinimizedToTray on, minimising hides the window and shows the icon in the notification area
+/// </summary>
+private void Window_StateChanged(object sender, EventArgs e) {
+if (this.WindowState != WindowState.Minimized || !Function.Properties.Settings.Default.MinimizedToTray) {
+return;
+}
+if (trayIcon == null) {
+trayIcon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetEntryAssembly().Location), Text = MainWindow.ProductName };
+trayIcon.Click += TrayIcon_Click;
+this.Closed += (s, a) => trayIcon.Dispose();
+}
+trayIcon.Visible = true;
+this.Hide();
+}
+/// <summary>
+/// A click on the icon in the notification area brings the window back and removes the icon
+/// </summary>
+private void TrayIcon_Click(object sender, EventArgs e) {
+trayIcon.Visible = false;
+this.Show();
+this.WindowState = WindowState.Normal;
+this.Activate();
+}
+/// <summary>
 /// Hides ContextMenu. CM should appear only in BackgroundContainer
 /// </summary>
 private void Window_ContextMenuOpening(object sender, ContextMenuEventArgs e) {

@@ -81,8 +81,9 @@ namespace QUALERIO.Function.Task
             {
                 run.Token.ThrowIfCancellationRequested();
                 string root = target.ObjectMnemonicName;
-                DriveInfo drive = string.IsNullOrEmpty(root) || !Directory.Exists(root) ? null : new DriveInfo(root);
-                if (drive == null || !drive.IsReady)
+                // Only a ready drive: a volume unmounted since it was chosen leaves a plain folder of another volume.
+                DriveInfo drive = DriveInfo.GetDrives().FirstOrDefault(d => d.Name == root && d.IsReady);
+                if (drive == null)
                 {
                     run.Record(root, 0, XmlObjectResult.Skipped, Strings.ObjectNotFound);
                 }

@@ -30,16 +30,17 @@ namespace QUALERIO.Function.Tests
             return saved;
         }
 
-        private static XmlReport Wipe(LoopVolume volume, bool freeSpace, bool clusterTips, bool records)
+        private static XmlReport Wipe(string root, bool freeSpace, bool clusterTips, bool records, Action chosen = null)
         {
             var parameter = FreeSpaceWipingTask.Parameter;
             var saved = (parameter.EraseFreeSpace, parameter.EraseClusterTips, parameter.EraseMFTRecords);
             (parameter.EraseFreeSpace, parameter.EraseClusterTips, parameter.EraseMFTRecords) = (freeSpace, clusterTips, records);
             FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects.Clear();
-            FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects.Add(PartitionModel.partitionCollection(true, true, false, false).Single(o => o.ObjectMnemonicName == volume.MountPoint));
+            FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects.Add(PartitionModel.partitionCollection(true, true, false, false).Single(o => o.ObjectMnemonicName == root));
             TasksToExecute.Add(FreeSpaceWipingTask.Instance);
             try
             {
+                chosen?.Invoke();
                 return TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SolidMode, false, CancellationToken.None);
             }
             finally
@@ -62,7 +63,7 @@ namespace QUALERIO.Function.Tests
             Assert.True(LoopVolume.Contains(File.ReadAllBytes(volume.Image), "DELETED-PLAINLY-0815"));
             long free = new DriveInfo(volume.MountPoint).TotalFreeSpace;
 
-            XmlReport report = Wipe(volume, true, false, true);
+            XmlReport report = Wipe(volume.MountPoint, true, false, true);
 
             Assert.Equal(XmlReportStatus.Success, report.Status);
             Assert.Contains(report.Tasks.Single().Objects, o => o.Message == Strings.FreeSpaceWiped && o.Size > free / 2);
@@ -70,6 +71,28 @@ namespace QUALERIO.Function.Tests
             Assert.InRange(new DriveInfo(volume.MountPoint).TotalFreeSpace, free - 16384, free + 16384);
             Assert.Equal(new[] { "lost+found" }, Directory.GetFileSystemEntries(volume.MountPoint).Select(Path.GetFileName));
             Assert.False(LoopVolume.Contains(volume.UnmountAndRead(), "DELETED-PLAINLY-0815"));
+        }
+
+        [Fact]
+        public void VolumeUnmountedAfterChoosingIsSkippedAndTheFileSystemOfItsFolderIsNotWiped()
+        {
+            using var home = new TempHome();
+            using var outer = new LoopVolume();
+            using var inner = new LoopVolume();
+            string folder = Directory.CreateDirectory(Path.Combine(outer.MountPoint, "inner")).FullName;
+            inner.UnmountAndRead();
+            Sh("mount", "-o loop " + inner.Image + " " + folder);
+            string gone = Path.Combine(outer.MountPoint, "gone.txt");
+            File.WriteAllText(gone, string.Concat(Enumerable.Repeat("DELETED-PLAINLY-0815 ", 3000)));
+            outer.Sync();
+            File.Delete(gone);
+            outer.Sync();
+
+            XmlReport report = Wipe(folder, true, false, false, () => Sh("umount", folder));
+
+            XmlReportObject skipped = report.Tasks.Single().Objects.Single();
+            Assert.Equal((XmlObjectResult.Skipped, folder), (skipped.Result, skipped.Path));
+            Assert.True(LoopVolume.Contains(outer.UnmountAndRead(), "DELETED-PLAINLY-0815"));
         }
 
         [Fact]
@@ -93,7 +116,7 @@ namespace QUALERIO.Function.Tests
             Sh("mount", "-o loop " + volume.Image + " " + volume.MountPoint);
             try
             {
-                XmlReport report = Wipe(volume, false, true, false);
+                XmlReport report = Wipe(volume.MountPoint, false, true, false);
 
                 Assert.Equal(XmlReportStatus.Success, report.Status);
                 Assert.Equal(string.Format(Strings.ClusterTipsWiped, 1), report.Tasks.Single().Objects.Single().Message);

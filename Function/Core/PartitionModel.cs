@@ -61,8 +61,9 @@ namespace FunctionCore
                     {
                         continue;
                     }
-                    // Named as the pages read it: the drive root first, then the label, such as "X:\(Boot)".
-                    volume.ObjectName = drive.Name + (string.IsNullOrEmpty(drive.VolumeLabel) ? string.Empty : "(" + drive.VolumeLabel + ")");
+                    // Named as the pages read it: the drive root first, then the label, such as "X:\(Boot)"; a
+                    // label equal to the root (as Linux gives the mount point) is no label.
+                    volume.ObjectName = drive.Name + (string.IsNullOrEmpty(drive.VolumeLabel) || drive.VolumeLabel == drive.Name ? string.Empty : "(" + drive.VolumeLabel + ")");
                     volume.Size = drive.TotalSize;
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)

@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.IO;
 
 namespace QUALERIO.Function.Properties
 {
@@ -11,6 +13,22 @@ namespace QUALERIO.Function.Properties
 
         /// <summary>The one settings object.</summary>
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+
+        /// <summary>
+        /// Creates the folder that user.config is saved in (missing in a fresh home outside Windows)
+        /// before the settings first find their file, so that saving them finds it.
+        /// </summary>
+        private Settings()
+        {
+            try
+            {
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                // Unwritable, the settings are still read; only saving them fails.
+            }
+        }
 
         #endregion
 

@@ -60,15 +60,18 @@ namespace QUALERIO.Function.Task
 
         private void Erase(TaskRun run, XmlFileSystemObject target, string label)
         {
+            Stream disk = null;
             try
             {
-                using (Stream disk = DiskDevice.Open(target.ObjectPath))
+                using (disk = DiskDevice.Open(target.ObjectPath))
                 {
                     if (disk == null)
                     {
+                        ServiceInterface.WriteToDiskImageBaseLog("Cannot open " + target.ObjectPath);
                         run.Record(label, target.Size, XmlObjectResult.Failed, Strings.DiskNotAccessible);
                         return;
                     }
+                    ServiceInterface.WriteToDiskImageBaseLog(string.Format("Opened {0} ({1} bytes)", target.ObjectPath, disk.Length));
                     bool whole = target.ObjectType == XmlFileSystemObjectType.Disk;
                     long offset = whole ? 0 : target.Offset;
                     long length = whole ? disk.Length : target.Size;
@@ -78,13 +81,22 @@ namespace QUALERIO.Function.Task
                         return;
                     }
                     int passes = Overwriter.Passes(run.Method).Count;
+                    ServiceInterface.WriteToDiskImageBaseLog(string.Format("Writing {0} bytes at {1} of {2}: {3}, {4} passes", length, offset, target.ObjectPath, run.Method, passes));
                     Overwriter.Overwrite(disk, offset, length, run.Method, run.Token, written => run.ReportProgress(label, (double)written / (length * passes)));
                     run.Record(label, length, XmlObjectResult.Erased);
                 }
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
+                ServiceInterface.WriteToDiskImageBaseLog(string.Format("Failed on {0}: {1}", target.ObjectPath, ex.Message));
                 run.Record(label, target.Size, XmlObjectResult.Failed, ex.Message);
+            }
+            finally
+            {
+                if (disk != null)
+                {
+                    ServiceInterface.WriteToDiskImageBaseLog("Closed " + target.ObjectPath);
+                }
             }
         }
 

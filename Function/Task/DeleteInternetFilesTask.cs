@@ -79,7 +79,7 @@ namespace QUALERIO.Function.Task
             Func<IEnumerable<string>> profiles = () => SubFolders(userData).Where(p => Path.GetFileName(p) == "Default" || Path.GetFileName(p).StartsWith("Profile ", StringComparison.Ordinal));
             string versionFile = Path.Combine(userData, "Last Version");
             string version = File.Exists(versionFile) ? File.ReadAllText(versionFile).Trim() : string.Empty;
-            this.AddBrowser(program, process, version, minimumMajor, categories.Select(c => (c.Id, c.Category, profiles, c.Entries)));
+            this.AddBrowser(program, process, version, minimumMajor, categories.Select(c => (c.Id, c.Category, profiles, c.Entries, c.Category == "DownloadHistory" ? BrowserDatabase.ChromiumDownloads : null)));
         }
 
         /// <summary>
@@ -101,12 +101,12 @@ namespace QUALERIO.Function.Task
                 .FirstOrDefault() ?? string.Empty;
             this.AddBrowser("Mozilla Firefox", "firefox", version, 32, new[]
             {
-                ("5114AE58-3E65-45c5-BE99-41CB93D631F8", "History", profiles, Databases("places.sqlite", "favicons.sqlite").Concat(new[] { "sessionstore.jsonlz4", "sessionstore-backups" }).ToArray()),
-                ("375760D8-9BBC-4697-9CA4-E28777FEE656", "DownloadHistory", profiles, Databases("downloads.sqlite").Concat(new[] { "downloads.json" }).ToArray()),
-                ("45232718-1422-4edf-83BC-A431C6C8AE34", "Cookies", profiles, Databases("cookies.sqlite")),
-                ("6B1D499B-CB60-4f23-A5DD-AC8CA0630AB3", "Cache", cacheProfiles, new[] { "cache2" }),
-                ("4FC76DA0-6A89-4a3e-83C4-D4DF05DE22BF", "Passwords", profiles, Databases("signons.sqlite").Concat(new[] { "logins.json", "logins-backup.json" }).ToArray()),
-                ("DD9D585D-18FE-4BEA-9EDB-1FB004A82417", "Bookmarks", profiles, new[] { "bookmarkbackups", "bookmarks.html" })
+                ("5114AE58-3E65-45c5-BE99-41CB93D631F8", "History", profiles, Databases("favicons.sqlite").Concat(new[] { "sessionstore.jsonlz4", "sessionstore-backups" }).ToArray(), BrowserDatabase.FirefoxHistory),
+                ("375760D8-9BBC-4697-9CA4-E28777FEE656", "DownloadHistory", profiles, Databases("downloads.sqlite").Concat(new[] { "downloads.json" }).ToArray(), BrowserDatabase.FirefoxDownloads),
+                ("45232718-1422-4edf-83BC-A431C6C8AE34", "Cookies", profiles, Databases("cookies.sqlite"), null),
+                ("6B1D499B-CB60-4f23-A5DD-AC8CA0630AB3", "Cache", cacheProfiles, new[] { "cache2" }, null),
+                ("4FC76DA0-6A89-4a3e-83C4-D4DF05DE22BF", "Passwords", profiles, Databases("signons.sqlite").Concat(new[] { "logins.json", "logins-backup.json" }).ToArray(), null),
+                ("DD9D585D-18FE-4BEA-9EDB-1FB004A82417", "Bookmarks", profiles, new[] { "bookmarkbackups", "bookmarks.html" }, BrowserDatabase.FirefoxBookmarks)
             });
         }
 
@@ -114,7 +114,7 @@ namespace QUALERIO.Function.Task
         /// Adds the tasks of a browser that has at least one profile; its version is supported from
         /// <paramref name="minimumMajor"/> on, an unreadable version is not.
         /// </summary>
-        private void AddBrowser(string program, string process, string version, int minimumMajor, IEnumerable<(string Id, string Category, Func<IEnumerable<string>> Profiles, string[] Entries)> categories)
+        private void AddBrowser(string program, string process, string version, int minimumMajor, IEnumerable<(string Id, string Category, Func<IEnumerable<string>> Profiles, string[] Entries, BrowserDatabase Database)> categories)
         {
             var list = categories.ToList();
             if (!list[0].Profiles().Any())
@@ -127,7 +127,7 @@ namespace QUALERIO.Function.Task
             {
                 string name = string.Format(Strings.ResourceManager.GetString("Browser" + category.Category + "Name", Strings.Culture), program);
                 string description = string.Format(Strings.ResourceManager.GetString("Browser" + category.Category + "Description", Strings.Culture), program);
-                this.ChildTasks.Add(new BrowserDataTask(new Guid(category.Id), name, description, this, program, version, supported, process, category.Profiles, category.Entries));
+                this.ChildTasks.Add(new BrowserDataTask(new Guid(category.Id), name, description, this, program, version, supported, process, category.Profiles, category.Entries, category.Database));
             }
         }
 
@@ -147,7 +147,8 @@ namespace QUALERIO.Function.Task
 
     /// <summary>
     /// One kind of data of one browser: its targets are the existing files and folders of that kind
-    /// in the browser's profile folders, shredded when the task runs.
+    /// in the browser's profile folders, shredded when the task runs, and the database it shares
+    /// with another kind, from which it removes only its own rows.
     /// </summary>
     internal sealed class BrowserDataTask : BaseTask
     {
@@ -155,12 +156,13 @@ namespace QUALERIO.Function.Task
 
         private readonly Func<IEnumerable<string>> profiles;
         private readonly string[] entries;
+        private readonly BrowserDatabase database;
 
         #endregion
 
         #region Construction
 
-        internal BrowserDataTask(Guid id, string name, string description, BaseTask parent, string program, string version, bool supported, string process, Func<IEnumerable<string>> profiles, string[] entries)
+        internal BrowserDataTask(Guid id, string name, string description, BaseTask parent, string program, string version, bool supported, string process, Func<IEnumerable<string>> profiles, string[] entries, BrowserDatabase database)
             : base(id, name, description)
         {
             this.Parent = parent;
@@ -171,6 +173,7 @@ namespace QUALERIO.Function.Task
             this.ProcessNames = new[] { process };
             this.profiles = profiles;
             this.entries = entries;
+            this.database = database;
         }
 
         #endregion
@@ -180,7 +183,24 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return XmlFileSystemObject.FromExistingPaths(this.profiles().SelectMany(p => this.entries.Select(e => Path.Combine(p, e))));
+            string[] names = this.database == null ? this.entries : this.entries.Concat(new[] { this.database.Name }).ToArray();
+            return XmlFileSystemObject.FromExistingPaths(this.profiles().SelectMany(p => names.Select(e => Path.Combine(p, e))));
+        }
+
+        /// <inheritdoc />
+        protected internal override void Execute(TaskRun run, IList<XmlFileSystemObject> targets)
+        {
+            foreach (XmlFileSystemObject target in targets)
+            {
+                if (this.database != null && string.Equals(Path.GetFileName(target.ObjectPath), this.database.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    this.database.Clean(run, target.ObjectPath);
+                }
+                else
+                {
+                    run.Shred(target);
+                }
+            }
         }
 
         #endregion

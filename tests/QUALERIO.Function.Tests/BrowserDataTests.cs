@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FunctionCore;
+using Microsoft.Data.Sqlite;
 using QUALERIO.Function.Task;
 using QUALERIO.Function.Xml;
 using Xunit;
@@ -83,6 +84,74 @@ namespace QUALERIO.Function.Tests
             Assert.True(File.Exists(Path.Combine(chrome, "Profile 1/Bookmarks")));
             Assert.True(File.Exists(Path.Combine(Roaming, "Mozilla/Firefox/Profiles/x1.default/cookies.sqlite")));
             Assert.True(File.Exists(Path.Combine(Local, "Microsoft/Edge/User Data/Default/Cookies")));
+        }
+
+        /// <summary>Runs SQL on a database file (made when missing) and returns the first value.</summary>
+        private static string Sql(string path, string sql)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using var connection = new SqliteConnection("Data Source=" + path + ";Pooling=False");
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            return Convert.ToString(command.ExecuteScalar());
+        }
+
+        private static XmlReport RunBrowserTask(string id)
+        {
+            DeleteInternetFilesTask.Instance.DetectBrowsers();
+            TasksToExecute.Add(DeleteInternetFilesTask.Instance.ChildTasks.Single(c => c.Id == new Guid(id)));
+            return TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, CancellationToken.None);
+        }
+
+        [Fact]
+        public void ChromiumDownloadHistoryRemovesOnlyTheDownloadsFromHistory()
+        {
+            using var home = new TempHome();
+            string history = Path.Combine(Local, "Google/Chrome/User Data/Default/History");
+            string metadata = Put(Local, "Google/Chrome/User Data/Default/DownloadMetadata");
+            Sql(history, @"CREATE TABLE urls (id INTEGER PRIMARY KEY, url LONGVARCHAR);
+                CREATE TABLE downloads (id INTEGER PRIMARY KEY, target_path LONGVARCHAR, tab_url VARCHAR);
+                CREATE TABLE downloads_url_chains (id INTEGER, chain_index INTEGER, url LONGVARCHAR);
+                CREATE TABLE downloads_slices (download_id INTEGER, offset INTEGER, received_bytes INTEGER);
+                INSERT INTO urls (url) VALUES ('https://visited.example/one'), ('https://visited.example/two');
+                INSERT INTO downloads VALUES (1, '/home/u/setup.exe', 'https://dl.example/a'), (2, '/home/u/paper.pdf', 'https://dl.example/b');
+                INSERT INTO downloads_url_chains VALUES (1, 0, 'https://dl.example/setup.exe'), (2, 0, 'https://dl.example/paper.pdf');
+                INSERT INTO downloads_slices VALUES (1, 0, 100);");
+
+            XmlReport report = RunBrowserTask("53aa5d82-1204-4d1b-b640-13a11f6096ba");
+
+            Assert.Equal(XmlReportStatus.Success, report.Status);
+            Assert.Equal("2|0|0|0", Sql(history, "SELECT (SELECT count(*) FROM urls) || '|' || (SELECT count(*) FROM downloads) || '|' || (SELECT count(*) FROM downloads_url_chains) || '|' || (SELECT count(*) FROM downloads_slices)"));
+            Assert.False(LoopVolume.Contains(File.ReadAllBytes(history), "dl.example"));
+            Assert.False(File.Exists(metadata));
+        }
+
+        [Theory]
+        [InlineData("5114AE58-3E65-45c5-BE99-41CB93D631F8", "b.example,c.example|0|0|4")]
+        [InlineData("DD9D585D-18FE-4BEA-9EDB-1FB004A82417", "a.example,dl.example,b.example|3|1|2")]
+        [InlineData("375760D8-9BBC-4697-9CA4-E28777FEE656", "a.example,b.example,c.example|2|0|4")]
+        public void FirefoxCategoriesRemoveOnlyTheirRowsFromPlaces(string id, string expected)
+        {
+            using var home = new TempHome();
+            string places = Path.Combine(Roaming, "Mozilla/Firefox/Profiles/x1.default/places.sqlite");
+            Sql(places, @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR);
+                CREATE TABLE moz_historyvisits (id INTEGER PRIMARY KEY, place_id INTEGER, visit_type INTEGER);
+                CREATE TABLE moz_inputhistory (place_id INTEGER, input LONGVARCHAR);
+                CREATE TABLE moz_anno_attributes (id INTEGER PRIMARY KEY, name VARCHAR(32));
+                CREATE TABLE moz_annos (id INTEGER PRIMARY KEY, place_id INTEGER, anno_attribute_id INTEGER, content LONGVARCHAR);
+                CREATE TABLE moz_bookmarks (id INTEGER PRIMARY KEY, type INTEGER, fk INTEGER, parent INTEGER, title LONGVARCHAR, guid TEXT);
+                INSERT INTO moz_places VALUES (1, 'a.example'), (2, 'dl.example'), (3, 'b.example'), (4, 'c.example');
+                INSERT INTO moz_historyvisits (place_id, visit_type) VALUES (1, 1), (2, 7), (3, 1);
+                INSERT INTO moz_anno_attributes VALUES (1, 'downloads/destinationFileURI');
+                INSERT INTO moz_annos VALUES (1, 2, 1, 'file:///home/u/file.zip');
+                INSERT INTO moz_bookmarks VALUES (1, 2, NULL, 0, '', 'root________'), (2, 2, NULL, 1, 'menu', 'menu________'),
+                    (3, 1, 3, 2, 'B', 'bookmarkB___'), (4, 1, 4, 2, 'C', 'bookmarkC___');");
+
+            XmlReport report = RunBrowserTask(id);
+
+            Assert.Equal(XmlReportStatus.Success, report.Status);
+            Assert.Equal(expected, Sql(places, "SELECT (SELECT group_concat(url) FROM moz_places) || '|' || (SELECT count(*) FROM moz_historyvisits) || '|' || (SELECT count(*) FROM moz_annos) || '|' || (SELECT count(*) FROM moz_bookmarks)"));
         }
     }
 }

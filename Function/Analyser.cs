@@ -68,6 +68,8 @@ namespace QUALERIO.Function
             public OperationState State { get; set; }
             /// <summary>The tasks that found something.</summary>
             public List<AnalyserFinding> Findings { get; } = new List<AnalyserFinding>();
+            /// <summary>What ended a failed analysis.</summary>
+            public Exception Exception { get; set; }
         }
 
         /// <summary>Arguments of <see cref="AnalyserFinishedWorking"/>.</summary>
@@ -82,14 +84,15 @@ namespace QUALERIO.Function
         #region Members
 
         private static CancellationTokenSource cancellation;
+        private static readonly object latest = new object();
 
-        /// <summary>Raised from the analysing thread when an analysis ends, however it ends.</summary>
+        /// <summary>Raised from the analysing thread when the analysis started last ends, however it ends.</summary>
         public static event EventHandler<AnalyserFinishedEventArgs> AnalyserFinishedWorking;
 
         /// <summary>Outcome of the current or last analysis.</summary>
         public static AnalyserResult _currentAnalyserResult = new AnalyserResult();
 
-        /// <summary>Report of the last analysis, saved in the report folder; null while one runs.</summary>
+        /// <summary>Report of the last analysis, saved in the report folder; null while one runs or when it could not be saved.</summary>
         public static XmlAnalyserReportTask cachedReport;
 
         /// <summary>
@@ -100,8 +103,11 @@ namespace QUALERIO.Function
             var source = new CancellationTokenSource();
             cancellation = source;
             var result = new AnalyserResult { State = OperationState.Running };
-            _currentAnalyserResult = result;
-            cachedReport = null;
+            lock (latest)
+            {
+                _currentAnalyserResult = result;
+                cachedReport = null;
+            }
             new Thread(() => Analyse(parameter, result, source.Token)) { IsBackground = true, Name = "Analyser" }.Start();
         }
 
@@ -115,10 +121,11 @@ namespace QUALERIO.Function
 
         private static void Analyse(AnalyserParameter parameter, AnalyserResult result, CancellationToken token)
         {
-            var method = (NativeMethods.ESafeEraseMethode)Enum.Parse(typeof(NativeMethods.ESafeEraseMethode), Settings.Default.StandardMethod);
+            var method = default(NativeMethods.ESafeEraseMethode);
             XmlAnalyserReportTask report = TasksToExecute.NewReport<XmlAnalyserReportTask>(Strings.Analyse, true);
             try
             {
+                method = (NativeMethods.ESafeEraseMethode)Enum.Parse(typeof(NativeMethods.ESafeEraseMethode), Settings.Default.StandardMethod);
                 var tasks = new List<BaseTask>();
                 if (parameter.AnalyseForUndeletedInternetFiles)
                 {
@@ -147,29 +154,52 @@ namespace QUALERIO.Function
             }
             catch (Exception ex)
             {
-                Helper.LogException(ex);
+                Fail(result, ex);
                 report.EndTime = DateTime.Now;
                 report.Status = XmlReportStatus.Error;
                 report.StatusString = Strings.StatusError;
-                result.State = OperationState.Failed;
             }
             if (result.State == OperationState.Cancelled)
             {
                 report.Status = XmlReportStatus.Cancelled;
                 report.StatusString = Strings.StatusCancelled;
             }
-            report.Save(parameter.SaveReportFolder);
-            cachedReport = report;
-            if (parameter.DoCleanAfterAnalyse && result.State == OperationState.Finished)
+            try
             {
-                TasksToExecute.Clear();
-                foreach (AnalyserFinding finding in result.Findings)
+                report.Save(parameter.SaveReportFolder);
+                lock (latest)
                 {
-                    TasksToExecute.Add(finding.Task);
+                    if (_currentAnalyserResult != result)
+                    {
+                        return;
+                    }
+                    cachedReport = report;
                 }
-                TasksToExecute.Execute(method, false, token);
+                if (parameter.DoCleanAfterAnalyse && result.State == OperationState.Finished)
+                {
+                    TasksToExecute.Clear();
+                    foreach (AnalyserFinding finding in result.Findings)
+                    {
+                        TasksToExecute.Add(finding.Task);
+                    }
+                    TasksToExecute.Execute(method, false, token);
+                }
             }
-            AnalyserFinishedWorking?.Invoke(null, new AnalyserFinishedEventArgs { Result = result });
+            catch (Exception ex)
+            {
+                Fail(result, ex);
+            }
+            if (_currentAnalyserResult == result)
+            {
+                AnalyserFinishedWorking?.Invoke(null, new AnalyserFinishedEventArgs { Result = result });
+            }
+        }
+
+        private static void Fail(AnalyserResult result, Exception ex)
+        {
+            Helper.LogException(ex);
+            result.Exception = ex;
+            result.State = OperationState.Failed;
         }
 
         #endregion

@@ -87,13 +87,14 @@ namespace QUALERIO
             Analyser.AnalyserResult result = Analyser._currentAnalyserResult;
             this.Progress.Visibility = Visibility.Collapsed;
             this.findings.Clear();
-            if (result.State != OperationState.Cancelled)
+            if (result.State == OperationState.Finished)
             {
                 this.findings.AddRange(result.Findings.Where(f => f.Task != null).Select(f => new Finding(f)));
             }
             this.FindingsGrid.ItemsSource = null;
             this.FindingsGrid.ItemsSource = this.findings;
             this.StatusTB.Text = result.State == OperationState.Cancelled ? PageStrings.AnalysisCancelled
+                : result.State == OperationState.Failed ? PageStrings.RunFailed + " " + result.Exception.GetBaseException().Message
                 : this.findings.Count == 0 ? PageStrings.NothingFound : string.Format(PageStrings.FindingsCount, this.findings.Count);
             this.UpdateNextButton();
         }

@@ -5,6 +5,7 @@ using System.Threading;
 using FunctionCore;
 using QUALERIO.Function.Properties;
 using QUALERIO.Function.Task;
+using QUALERIO.Function.Xml;
 using Xunit;
 
 namespace QUALERIO.Function.Tests
@@ -92,19 +93,65 @@ namespace QUALERIO.Function.Tests
             FreeSpaceWipingTask.Instance.UserSelectedFileSystemObjects.Clear();
         }
 
-        [Fact]
-        public void CancelledAnalysisEndsCancelled()
+        private static void WriteTempFiles()
         {
-            using var home = new TempHome();
             for (int i = 0; i < 3000; i++)
             {
                 File.WriteAllText(Path.Combine(Path.GetTempPath(), "t" + i + ".tmp"), "x");
             }
+        }
+
+        [Fact]
+        public void CancelledAnalysisEndsCancelled()
+        {
+            using var home = new TempHome();
+            WriteTempFiles();
 
             Analyser.AnalyserResult result = Analyse(true, true, cancelAtOnce: true);
 
             Assert.Equal(OperationState.Cancelled, result.State);
             Assert.Equal(OperationState.Cancelled, Analyser._currentAnalyserResult.State);
+        }
+
+        private static bool Saved(string path)
+        {
+            try
+            {
+                return XmlReport.Load(path) != null;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void CancelledAnalysisLeavesTheNextOnesResultAndReport()
+        {
+            using var home = new TempHome();
+            WriteTempFiles();
+
+            Analyser.StartAnalysis(new Analyser.AnalyserParameter { AnalyseForUndeletedWindowsAndAppFiles = true });
+            Analyser.CancelAnalyzeProcess();
+
+            Analyser.AnalyserResult result = Analyse(false, false);
+            // The cancelled analysis, slowed by the temporary files, ends late: once its report is saved in full.
+            Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(Settings.Default.ReportsFolder).Count(Saved) == 2, 60000));
+
+            Assert.Equal(OperationState.Finished, result.State);
+            Assert.Equal(XmlReportStatus.Success, Analyser.cachedReport.Status);
+        }
+
+        [Fact]
+        public void UnsavableReportEndsTheAnalysisFailed()
+        {
+            using var home = new TempHome();
+            Settings.Default.ReportsFolder = home.Write("Reports", "a file, not a folder");
+
+            Analyser.AnalyserResult result = Analyse(false, false);
+
+            Assert.Equal(OperationState.Failed, result.State);
+            Assert.Null(Analyser.cachedReport);
         }
     }
 }

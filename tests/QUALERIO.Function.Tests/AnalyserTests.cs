@@ -78,6 +78,48 @@ namespace QUALERIO.Function.Tests
         }
 
         [Fact]
+        public void SharedBrowserDatabaseIsFoundOnlyWhileItHoldsRowsOfTheCategory()
+        {
+            using var home = new TempHome();
+            string roaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+            string places = Path.Combine(roaming, "Mozilla/Firefox/Profiles/x1.default/places.sqlite");
+            BrowserDataTests.Sql(places, @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR, origin_id INTEGER);
+                CREATE TABLE moz_origins (id INTEGER PRIMARY KEY, host TEXT);
+                CREATE TABLE moz_historyvisits (id INTEGER PRIMARY KEY, place_id INTEGER, visit_type INTEGER);
+                CREATE TABLE moz_inputhistory (place_id INTEGER, input LONGVARCHAR);
+                CREATE TABLE moz_anno_attributes (id INTEGER PRIMARY KEY, name VARCHAR(32));
+                CREATE TABLE moz_annos (id INTEGER PRIMARY KEY, place_id INTEGER, anno_attribute_id INTEGER, content LONGVARCHAR);
+                CREATE TABLE moz_bookmarks (id INTEGER PRIMARY KEY, type INTEGER, fk INTEGER, parent INTEGER, title LONGVARCHAR, guid TEXT);
+                INSERT INTO moz_places VALUES (1, 'a.example', 1);
+                INSERT INTO moz_origins VALUES (1, 'a.example');
+                INSERT INTO moz_historyvisits (place_id, visit_type) VALUES (1, 1);
+                INSERT INTO moz_bookmarks VALUES (1, 2, NULL, 0, '', 'root________');");
+            string history = Path.Combine(Local, "Google/Chrome/User Data/Default/History");
+            BrowserDataTests.Sql(history, @"CREATE TABLE downloads (id INTEGER PRIMARY KEY, target_path LONGVARCHAR);
+                CREATE TABLE downloads_url_chains (id INTEGER, chain_index INTEGER, url LONGVARCHAR);
+                CREATE TABLE downloads_slices (download_id INTEGER, offset INTEGER, received_bytes INTEGER);
+                INSERT INTO downloads VALUES (1, '/home/u/setup.exe');");
+            home.Write(".local/share/Microsoft/Edge/User Data/Default/History", "not a database");
+            DeleteInternetFilesTask.Instance.DetectBrowsers();
+            string firefoxHistory = "5114AE58-3E65-45c5-BE99-41CB93D631F8", chromeHistory = "AF431905-235A-4337-9175-ED96F73A6BDB", chromeDownloads = "53aa5d82-1204-4d1b-b640-13a11f6096ba", edgeDatabase = "F2451503-CF67-401c-B6EB-1B933781939A", edgeDownloads = "452BA196-319E-4AE4-BB10-CB1118838062";
+
+            Analyser.AnalyserResult before = Analyse(true, false);
+            Assert.Equal(new[] { chromeHistory, chromeDownloads, firefoxHistory, edgeDatabase, edgeDownloads }.Select(i => new Guid(i)), before.Findings.Select(f => f.Task.Id));
+            var edge = Analyser.cachedReport.Tasks.Single(t => t.Id == new Guid(edgeDownloads)).Objects.Single();
+            Assert.Equal(XmlObjectResult.Failed, edge.Result);
+
+            foreach (var finding in before.Findings.Where(f => f.Task.Id == new Guid(firefoxHistory) || f.Task.Id == new Guid(chromeDownloads)))
+            {
+                TasksToExecute.Add(finding.Task);
+            }
+            TasksToExecute.Execute(NativeMethods.ESafeEraseMethode.SingleZeroPass, false, CancellationToken.None);
+
+            Analyser.AnalyserResult after = Analyse(true, false);
+            Assert.Equal(new[] { chromeHistory, edgeDatabase, edgeDownloads }.Select(i => new Guid(i)), after.Findings.Select(f => f.Task.Id));
+            Assert.True(File.Exists(places) && File.Exists(history));
+        }
+
+        [Fact]
         public void FreeSpaceOfEachVolumeIsFoundForWiping()
         {
             using var volume = new LoopVolume();

@@ -87,7 +87,7 @@ namespace QUALERIO.Function.Tests
         }
 
         /// <summary>Runs SQL on a database file (made when missing) and returns the first value.</summary>
-        private static string Sql(string path, string sql)
+        internal static string Sql(string path, string sql)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using var connection = new SqliteConnection("Data Source=" + path + ";Pooling=False");
@@ -128,20 +128,27 @@ namespace QUALERIO.Function.Tests
         }
 
         [Theory]
-        [InlineData("5114AE58-3E65-45c5-BE99-41CB93D631F8", "b.example,c.example|0|0|4")]
-        [InlineData("DD9D585D-18FE-4BEA-9EDB-1FB004A82417", "a.example,dl.example,b.example|3|1|2")]
-        [InlineData("375760D8-9BBC-4697-9CA4-E28777FEE656", "a.example,b.example,c.example|2|0|4")]
-        public void FirefoxCategoriesRemoveOnlyTheirRowsFromPlaces(string id, string expected)
+        [InlineData("5114AE58-3E65-45c5-BE99-41CB93D631F8", true, "b.example,c.example|0|0|4|host-b,host-c", "host-a")]
+        [InlineData("5114AE58-3E65-45c5-BE99-41CB93D631F8", false, "b.example,c.example|0|0|4|", "a.example")]
+        [InlineData("DD9D585D-18FE-4BEA-9EDB-1FB004A82417", true, "a.example,dl.example,b.example|3|1|2|host-a,host-dl,host-b", "host-c")]
+        [InlineData("375760D8-9BBC-4697-9CA4-E28777FEE656", true, "a.example,b.example,c.example|2|0|4|host-a,host-b,host-c", "host-dl")]
+        public void FirefoxCategoriesRemoveOnlyTheirRowsFromPlaces(string id, bool origins, string expected, string removed)
         {
             using var home = new TempHome();
             string places = Path.Combine(Roaming, "Mozilla/Firefox/Profiles/x1.default/places.sqlite");
-            Sql(places, @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR);
+            if (origins)
+            {
+                // Firefox 62 and later keep the host of each place in moz_origins.
+                Sql(places, @"CREATE TABLE moz_origins (id INTEGER PRIMARY KEY, host TEXT);
+                    INSERT INTO moz_origins VALUES (1, 'host-a'), (2, 'host-dl'), (3, 'host-b'), (4, 'host-c');");
+            }
+            Sql(places, @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR, origin_id INTEGER);
                 CREATE TABLE moz_historyvisits (id INTEGER PRIMARY KEY, place_id INTEGER, visit_type INTEGER);
                 CREATE TABLE moz_inputhistory (place_id INTEGER, input LONGVARCHAR);
                 CREATE TABLE moz_anno_attributes (id INTEGER PRIMARY KEY, name VARCHAR(32));
                 CREATE TABLE moz_annos (id INTEGER PRIMARY KEY, place_id INTEGER, anno_attribute_id INTEGER, content LONGVARCHAR);
                 CREATE TABLE moz_bookmarks (id INTEGER PRIMARY KEY, type INTEGER, fk INTEGER, parent INTEGER, title LONGVARCHAR, guid TEXT);
-                INSERT INTO moz_places VALUES (1, 'a.example'), (2, 'dl.example'), (3, 'b.example'), (4, 'c.example');
+                INSERT INTO moz_places VALUES (1, 'a.example', 1), (2, 'dl.example', 2), (3, 'b.example', 3), (4, 'c.example', 4);
                 INSERT INTO moz_historyvisits (place_id, visit_type) VALUES (1, 1), (2, 7), (3, 1);
                 INSERT INTO moz_anno_attributes VALUES (1, 'downloads/destinationFileURI');
                 INSERT INTO moz_annos VALUES (1, 2, 1, 'file:///home/u/file.zip');
@@ -151,7 +158,9 @@ namespace QUALERIO.Function.Tests
             XmlReport report = RunBrowserTask(id);
 
             Assert.Equal(XmlReportStatus.Success, report.Status);
-            Assert.Equal(expected, Sql(places, "SELECT (SELECT group_concat(url) FROM moz_places) || '|' || (SELECT count(*) FROM moz_historyvisits) || '|' || (SELECT count(*) FROM moz_annos) || '|' || (SELECT count(*) FROM moz_bookmarks)"));
+            string origin = origins ? "(SELECT group_concat(host) FROM moz_origins)" : "''";
+            Assert.Equal(expected, Sql(places, "SELECT (SELECT group_concat(url) FROM moz_places) || '|' || (SELECT count(*) FROM moz_historyvisits) || '|' || (SELECT count(*) FROM moz_annos) || '|' || (SELECT count(*) FROM moz_bookmarks) || '|' || " + origin));
+            Assert.False(LoopVolume.Contains(File.ReadAllBytes(places), removed));
         }
     }
 }

@@ -86,6 +86,19 @@ namespace QUALERIO.Function.Tests
             Assert.True(File.Exists(Path.Combine(Local, "Microsoft/Edge/User Data/Default/Cookies")));
         }
 
+        /// <summary>The tables of Firefox's places.sqlite that the categories clean (moz_origins aside).</summary>
+        internal const string PlacesTables = @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR, origin_id INTEGER);
+                CREATE TABLE moz_historyvisits (id INTEGER PRIMARY KEY, place_id INTEGER, visit_type INTEGER);
+                CREATE TABLE moz_inputhistory (place_id INTEGER, input LONGVARCHAR);
+                CREATE TABLE moz_anno_attributes (id INTEGER PRIMARY KEY, name VARCHAR(32));
+                CREATE TABLE moz_annos (id INTEGER PRIMARY KEY, place_id INTEGER, anno_attribute_id INTEGER, content LONGVARCHAR);
+                CREATE TABLE moz_bookmarks (id INTEGER PRIMARY KEY, type INTEGER, fk INTEGER, parent INTEGER, title LONGVARCHAR, guid TEXT);";
+
+        /// <summary>The download tables of the History database of Chrome and Edge.</summary>
+        internal const string ChromiumDownloadTables = @"CREATE TABLE downloads (id INTEGER PRIMARY KEY, target_path LONGVARCHAR, tab_url VARCHAR);
+                CREATE TABLE downloads_url_chains (id INTEGER, chain_index INTEGER, url LONGVARCHAR);
+                CREATE TABLE downloads_slices (download_id INTEGER, offset INTEGER, received_bytes INTEGER);";
+
         /// <summary>Runs SQL on a database file (made when missing) and returns the first value.</summary>
         internal static string Sql(string path, string sql)
         {
@@ -110,11 +123,7 @@ namespace QUALERIO.Function.Tests
             using var home = new TempHome();
             string history = Path.Combine(Local, "Google/Chrome/User Data/Default/History");
             string metadata = Put(Local, "Google/Chrome/User Data/Default/DownloadMetadata");
-            Sql(history, @"CREATE TABLE urls (id INTEGER PRIMARY KEY, url LONGVARCHAR);
-                CREATE TABLE downloads (id INTEGER PRIMARY KEY, target_path LONGVARCHAR, tab_url VARCHAR);
-                CREATE TABLE downloads_url_chains (id INTEGER, chain_index INTEGER, url LONGVARCHAR);
-                CREATE TABLE downloads_slices (download_id INTEGER, offset INTEGER, received_bytes INTEGER);
-                INSERT INTO urls (url) VALUES ('https://visited.example/one'), ('https://visited.example/two');
+            Sql(history, @"CREATE TABLE urls (id INTEGER PRIMARY KEY, url LONGVARCHAR);" + ChromiumDownloadTables + @"INSERT INTO urls (url) VALUES ('https://visited.example/one'), ('https://visited.example/two');
                 INSERT INTO downloads VALUES (1, '/home/u/setup.exe', 'https://dl.example/a'), (2, '/home/u/paper.pdf', 'https://dl.example/b');
                 INSERT INTO downloads_url_chains VALUES (1, 0, 'https://dl.example/setup.exe'), (2, 0, 'https://dl.example/paper.pdf');
                 INSERT INTO downloads_slices VALUES (1, 0, 100);");
@@ -142,13 +151,7 @@ namespace QUALERIO.Function.Tests
                 Sql(places, @"CREATE TABLE moz_origins (id INTEGER PRIMARY KEY, host TEXT);
                     INSERT INTO moz_origins VALUES (1, 'host-a'), (2, 'host-dl'), (3, 'host-b'), (4, 'host-c');");
             }
-            Sql(places, @"CREATE TABLE moz_places (id INTEGER PRIMARY KEY, url LONGVARCHAR, origin_id INTEGER);
-                CREATE TABLE moz_historyvisits (id INTEGER PRIMARY KEY, place_id INTEGER, visit_type INTEGER);
-                CREATE TABLE moz_inputhistory (place_id INTEGER, input LONGVARCHAR);
-                CREATE TABLE moz_anno_attributes (id INTEGER PRIMARY KEY, name VARCHAR(32));
-                CREATE TABLE moz_annos (id INTEGER PRIMARY KEY, place_id INTEGER, anno_attribute_id INTEGER, content LONGVARCHAR);
-                CREATE TABLE moz_bookmarks (id INTEGER PRIMARY KEY, type INTEGER, fk INTEGER, parent INTEGER, title LONGVARCHAR, guid TEXT);
-                INSERT INTO moz_places VALUES (1, 'a.example', 1), (2, 'dl.example', 2), (3, 'b.example', 3), (4, 'c.example', 4);
+            Sql(places, PlacesTables + @"INSERT INTO moz_places VALUES (1, 'a.example', 1), (2, 'dl.example', 2), (3, 'b.example', 3), (4, 'c.example', 4);
                 INSERT INTO moz_historyvisits (place_id, visit_type) VALUES (1, 1), (2, 7), (3, 1);
                 INSERT INTO moz_anno_attributes VALUES (1, 'downloads/destinationFileURI');
                 INSERT INTO moz_annos VALUES (1, 2, 1, 'file:///home/u/file.zip');

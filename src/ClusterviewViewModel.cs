@@ -10,7 +10,7 @@ namespace QUALERIO
     /// <summary>
     /// Presents a two-dimensional Cluster grid as a DataTable so a grid control can bind to it.
     /// </summary>
-    internal class ClusterviewViewModel
+    internal class ClusterviewViewModel : INotifyPropertyChanged
     {
         private DataTable myDataTable;
 
@@ -52,7 +52,9 @@ namespace QUALERIO
                     myDataTable.Rows.Add(row);
                 }
                 DataView = new BindingListCollectionView(myDataTable.DefaultView);
+                BindingOperations.EnableCollectionSynchronization(DataView, _syncLock);
             }
+            OnPropertyChanged(nameof(DataView));
 
 
             // The refresh is queued on the UI thread at background priority, so it runs after this

@@ -39,6 +39,11 @@ namespace QUALERIO
         /// <param name="items"></param>
         private void CreateCollections(ObservableCollection<XmlFileSystemObject> items)
         {
+            // A new enumeration replaces the disks listed before.
+            lock (_syncLock)
+            {
+                Disks.Clear();
+            }
             // Every item is scanned once more for each disk, so the cost grows with the square of
             // the item count.
             foreach (XmlFileSystemObject item in items)
@@ -79,9 +84,8 @@ namespace QUALERIO
                                            });
                         }
                     }
-                    // Disk does not override Equals, so this compares references and a newly built
-                    // Disk is never found. Each call to UpdateViewModel therefore appends every
-                    // disk again.
+                    // Disk does not override Equals, so this compares references; the list was
+                    // cleared above, so each disk of this enumeration is listed once.
                     if (!Disks.Contains(disk))
                     {
                         lock (_syncLock)

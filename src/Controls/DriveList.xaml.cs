@@ -347,6 +347,7 @@ namespace QUALERIO.Controls
             }
             if (IamDelDrives)
             {
+                UnCheckAll = true;
                 CheckAll.Visibility = Visibility.Collapsed;
                 UncheckAll.Visibility = Visibility.Visible;
                 Properties.Settings.Default.TotalErase = true;
@@ -504,6 +505,11 @@ namespace QUALERIO.Controls
         /// </summary>
         void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                FunctionCore.Helper.LogException(e.Error);
+                new CustomMessageWindow(PageStrings.RunFailed + " " + e.Error.GetBaseException().Message).ShowDialog();
+            }
             // Restores the user's edits first; only without them are the pending task's targets or
             // the select-all state applied.
             if (MainWindow.main.IsDirty)
@@ -612,16 +618,16 @@ namespace QUALERIO.Controls
                 // items, the removed rows are not processed.
                 if (e.AddedItems.Count != 0)
                 {
+                    // Disabled partitions are left out of the rows that are recorded.
+                    var addedItems = new List<DriveCollectionViewModel.Partition>();
                     foreach (DriveCollectionViewModel.Partition item in e.AddedItems)
                     {
-                        if (item.Item.ObjectIsDisabled)
+                        if (!item.Item.ObjectIsDisabled)
                         {
-                            // Changing AddedItems while it is enumerated throws; the empty catch
-                            // below then ends the handler.
-                            e.AddedItems.Remove(item);
+                            addedItems.Add(item);
                         }
                     }
-                    drives.AddSelectedItems(e.AddedItems);
+                    drives.AddSelectedItems(addedItems);
                 }
                 else
                 {

@@ -237,10 +237,16 @@ namespace QUALERIO.QUALERIOReport
 
         /// <summary>
         /// Runs on the UI thread once DoWork returns, including early returns on cancel, so the
-        /// content opacity and the buttons are always restored.
+        /// content opacity and the buttons are always restored; an error that ended the work is
+        /// logged and shown.
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                FunctionCore.Helper.LogException(e.Error);
+                new ErrorForm(ReportStrings.ErrorOccured + " " + e.Error.GetBaseException().Message).Show();
+            }
             Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
             {
                 MainContent.Opacity = 1.0;
@@ -253,8 +259,8 @@ namespace QUALERIO.QUALERIOReport
         }
 
         /// <summary>
-        /// Runs on a worker thread, so every UI change goes through the Dispatcher. Early returns
-        /// on cancel leave any partly built template undisposed.
+        /// Runs on a worker thread, so every UI change goes through the Dispatcher. The template is
+        /// disposed on every way out, early returns on cancel included.
         /// </summary>
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -295,14 +301,15 @@ namespace QUALERIO.QUALERIOReport
                 {
 
                     // The template is expected as ReportTemplate.xlsx directly under the template
-                    // folder. If loading fails, report stays null and the AddVariable calls below
-                    // throw.
+                    // folder. If loading fails, the error ends the export.
                     report = new ClosedXML.Report.XLTemplate(_pathToTemplate + "\\ReportTemplate.xlsx");
                 }
                 catch (Exception ex)
                 {
                     FunctionCore.Helper.LogException(ex);
+                    throw;
                 }
+                using var template = report;
                 // go to report generating
                 Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
                 {
@@ -363,7 +370,7 @@ namespace QUALERIO.QUALERIOReport
                 {
 
                     // Parsing errors are only logged, and the file is still offered for saving; an
-                    // exception stops the export without saving.
+                    // exception stops the export without saving and is shown.
                     var generateResult = report.Generate();
                     // show errors but continue
                     if (generateResult.HasErrors)
@@ -380,7 +387,7 @@ namespace QUALERIO.QUALERIOReport
                 {
                     FunctionCore.Helper.LogException(exception);
                     
-                    return;
+                    throw;
                 }
                 
                 if (backgroundWorker.CancellationPending)
@@ -429,8 +436,12 @@ namespace QUALERIO.QUALERIOReport
                     outputFile.AddExtension = true;
                     outputFile.InitialDirectory = QUALERIO.Function.Properties.Settings.Default.ReportsFolder;
                     outputFile.FileName = Path.GetFileNameWithoutExtension(_pathToReport);
-                    // A cast to bool is required because ShowDialog returns bool?.
-                    result = (bool)outputFile.ShowDialog();
+                    // A cast to bool is required because ShowDialog returns bool?. Invoke shows the
+                    // dialog on the UI thread and blocks until it closes.
+                    Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
+                    {
+                        result = (bool)outputFile.ShowDialog(this);
+                    }));
 
                     file = outputFile.FileName;                  
                 }
@@ -573,8 +584,8 @@ namespace QUALERIO.QUALERIOReport
 
 
         /// <summary>
-        /// The 30, 32, 40 and 48 offsets reserve room for the title bar, the find row and the
-        /// button row around the scroll area.
+        /// The 30, 32 and 40 offsets reserve room for the title bar, the find row and the button
+        /// row around the scroll area.
         /// </summary>
         private void Mwnd_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -589,7 +600,7 @@ namespace QUALERIO.QUALERIOReport
                 }
                 catch { }
             }
-            else if (Mwnd.Height - 30 - GeneralInfoPanel.ActualHeight - 48 > 0)
+            else if (Mwnd.Height - 30 - 40 - GeneralInfoPanel.ActualHeight - 30 - 32 > 0)
             {
                 try
                 {

@@ -515,7 +515,7 @@ namespace QUALERIO
         private void DelBookmarks_Checked(object sender, RoutedEventArgs e)
         {
             // Unlike the other categories, an unchecked box here disables Next. When no browser is
-            // checked, this handler returns without changing Next.
+            // checked, Next is disabled as in the other categories.
             if (!(bool)DelBookmarks.IsChecked)
             {
                 Helper.DisableNextButton();
@@ -524,7 +524,11 @@ namespace QUALERIO
             }
             /* if no browsers are checked, return; */
             if (!(bool)DelChrome.IsChecked && !(bool)DelEdge.IsChecked && !(bool)DelFirefox.IsChecked)
-                    return;
+            {
+                Helper.DisableNextButton();
+                MainWindow.main.IsDirty = false;
+                return;
+            }
 
             if ((bool)DelEdge.IsChecked && DelEdge.IsEnabled)
                 selectedActions.Add(new System.Guid("0914DC01-88C1-4821-80C2-9E4BBF1C3363"));

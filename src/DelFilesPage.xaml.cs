@@ -359,9 +359,10 @@ namespace QUALERIO
         // Run delete when the bw finishes
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // On cancel the controls disabled by the add handlers are not re-enabled here.
+            // A cancelled load keeps the rows it added and re-enables the controls at once.
             if (e.Cancelled)
             {
+                DataToUI();
                 return;
             }
             if (backgroundWorker != null)
@@ -377,7 +378,7 @@ namespace QUALERIO
 
         /// <summary>
         /// Undoes the disabling done before RunWorkerAsync in the drop and add handlers; Remove is
-        /// enabled even when the list came back empty.
+        /// enabled even when the list came back empty, Next only when it holds rows.
         /// </summary>
         private void DataToUI()
         {
@@ -390,6 +391,10 @@ namespace QUALERIO
             Progressparent.Visibility           = Visibility.Hidden;
             FilesList.IsEnabled                 = true;
             Helper.EnableNextButton();
+            if (model.Files.Count == 0)
+            {
+                Helper.DisableNextButton();
+            }
         }
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -415,11 +420,12 @@ namespace QUALERIO
                         return;
                     }
                     model.AddFileToList(item);
-                    // The posted lambda captures i, not its value, so the label can show a later
-                    // count than the item just added once the loop has moved on.
+                    // The posted lambda captures a copy of i, so the label shows the count of the
+                    // item just added.
+                    int done = i;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
                     {
-                        this.percentageTB.Text = (i) + " " + QUALERIO.Pages.PageStrings.of + " " + FileDialog.FileNames.Count();
+                        this.percentageTB.Text = (done) + " " + QUALERIO.Pages.PageStrings.of + " " + FileDialog.FileNames.Count();
                     }));
                     i++;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
@@ -441,9 +447,10 @@ namespace QUALERIO
                         return;
                     }
                     model.AddFolderToList(item);
+                    int done = i;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
                     {
-                        this.percentageTB.Text = (i) + " " + QUALERIO.Pages.PageStrings.of + " " + FileDialog.FileNames.Count();
+                        this.percentageTB.Text = (done) + " " + QUALERIO.Pages.PageStrings.of + " " + FileDialog.FileNames.Count();
                     }));
                     i++;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
@@ -477,10 +484,9 @@ namespace QUALERIO
                         e.Cancel = true;
                         return;
                     }
-                    // Dropped paths are split by extension only: a folder whose name contains a
-                    // dot goes to AddFileToList and a file without an extension goes to
-                    // AddFolderToList.
-                    if (Path.HasExtension(item) == true)
+                    // Dropped paths are split by what they are on disk: folders go to
+                    // AddFolderToList, everything else to AddFileToList.
+                    if (!Directory.Exists(item))
                     {
                         model.AddFileToList(item);
                     }
@@ -490,9 +496,8 @@ namespace QUALERIO
                     }
                 }
             }
-            // A cancel requested after the last item still marks the run as cancelled, so
-            // RunWorkerCompleted skips DataToUI and the buttons, list and Next button stay
-            // disabled.
+            // A cancel requested after the last item still marks the run as cancelled; the
+            // controls are re-enabled all the same.
             if (backgroundWorker.CancellationPending == true)
             {
                 e.Cancel = true;

@@ -182,6 +182,9 @@ namespace QUALERIO
 
         private void DelTemp_Unchecked(object sender, RoutedEventArgs e)
         {
+            this.UnCheckAll = false;
+            this.CheckAll.Visibility = Visibility.Visible;
+            this.UncheckAll.Visibility = Visibility.Hidden;
             this.selectedActions.Remove((Guid)this.DelTemp.Tag);
             if (this.selectedActions.Count == 0)
             {

@@ -123,6 +123,7 @@ main.Width = SystemParameters.PrimaryScreenWidth;
 }
 catch { }
 string deleteListPath = string.Empty;
+bool deleteListLoaded = false;
 foreach (DriveInfo drive in DriveInfo.GetDrives()) {
 if (drive.DriveType == DriveType.Fixed) {
 // A path is built for each fixed drive and tested right away, so the first fixed drive holding a
@@ -153,17 +154,22 @@ break;
 }
 }
 }
-// Returning here skips the StartPage fallback and also the field and setting resets at the end of
-// the constructor.
-return;
+// Leaving the search here skips the StartPage fallback; the field and setting resets at the end of
+// the constructor still run.
+deleteListLoaded = true;
+break;
 }
 ServiceInterface.WriteToLog("Loading deletelist failed");
+// Cleared so that a later drive that is not fixed does not try the same list again.
+deleteListPath = string.Empty;
 }
 }
 // Reached only when no fixed drive gave a deletion list that loaded; the user then gets the normal
 // start page.
+if (!deleteListLoaded) {
 ServiceInterface.WriteToLog("Deletelist could not be found or loaded");
 this._mainFrame.Navigate(new StartPage());
+}
 }
 // -1 marks object count and amount as not yet determined.
 this.objects = -1;
@@ -300,7 +306,7 @@ return;
 if (backstackPages.First().Name == "MethodChooserPage") {
 // Going back from method selection to a drive or free-space page asks first and then clears the
 // history, so Back cannot return to the discarded selection.
-if (backstackPages.ElementAt(1).Name == "DelDrivesPage" || backstackPages.ElementAt(1).Name == "DelFreeSpacePage") {
+if (backstackPages.ElementAtOrDefault(1)?.Name == "DelDrivesPage" || backstackPages.ElementAtOrDefault(1)?.Name == "DelFreeSpacePage") {
 CustomMessageWindow customMessageWindow = new CustomMessageWindow(Strings.ApplyChangesWithoutDeletionListQuestion, yesNo: true, CancelVisible: false);
 bool? dialogResult = customMessageWindow.ShowDialog();
 if (dialogResult == true) {
@@ -323,7 +329,7 @@ StartPage.clearHistory();
 return;
 }
 }
-if (backstackPages.First().Name == "MethodChooserPage" && backstackPages.ElementAt(1).Name == "ScanPage") {
+if (backstackPages.First().Name == "MethodChooserPage" && backstackPages.ElementAtOrDefault(1)?.Name == "ScanPage") {
 CustomMessageWindow customMessageWindow = new CustomMessageWindow(Strings.ApplyChangesWithoutDeletionListQuestion, yesNo: true, CancelVisible: false);
 bool? dialogResult = customMessageWindow.ShowDialog();
 if (dialogResult == true) {

@@ -74,6 +74,7 @@ namespace QUALERIO
             SetMethod((NativeMethods.ESafeEraseMethode)Enum.Parse(typeof(NativeMethods.ESafeEraseMethode), Settings.Default.StandardMethod));
             backgroundWorkerCalculateTime.WorkerSupportsCancellation = true;
             backgroundWorkerCalculateTime.DoWork += new DoWorkEventHandler(backgroundWorkerCalculateTime_DoWork);
+            backgroundWorkerCalculateTime.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorkerCalculateTime_RunWorkerCompleted);
             backgroundWorkerShowInformation.WorkerSupportsCancellation = true;
             backgroundWorkerShowInformation.DoWork += new DoWorkEventHandler(backgroundWorkerShowInformation_DoWork);
             // Stays 0 until the information worker adds the sizes of the marked tasks.
@@ -279,8 +280,8 @@ namespace QUALERIO
                     }
                 }
 
-                // The total-erase branch does not start the time worker; only ShowObjectsToDelete
-                // and a selection change do.
+                // The total-erase branch does not start the time worker here; the update queued
+                // below does.
                 ToDeleteAmountInByte = ToDeleteAmountInByte + (long)dataVolume;
 
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, (Action)delegate { ToDeleteTB.Text = Strings.TotalEraseTaskName + " (" + Math.Ceiling(Helper.ConvertSize((double)dataVolume, "GB")) + " GB)"; });
@@ -298,6 +299,12 @@ namespace QUALERIO
                 // This runs on the UI thread, the same thread that sets cycles in the selection
                 // handler.
                 cycles = new string(SelectedTMethod.Cycles.Where(char.IsDigit).ToArray());
+                // An estimate that finished before this update is made again, so the text above
+                // does not stay.
+                if (!backgroundWorkerCalculateTime.IsBusy)
+                {
+                    backgroundWorkerCalculateTime.RunWorkerAsync();
+                }
             });
         }
 
@@ -326,8 +333,10 @@ namespace QUALERIO
             // minutes".
             if ((ToDeleteAmountInByte * int.Parse(cycles)) > 1000000000)
             {
-                // Creates an empty temporary file whose path is never used afterwards.
+                // Creates an empty temporary file whose path is never used afterwards, so it is
+                // removed at once.
                 string tmpPath = Path.GetTempFileName();
+                File.Delete(tmpPath);
                 Int64 timeForDeletion = -1;
                 // Tries each system area in turn and stops at the first one that returns a time
                 // other than -1.
@@ -388,6 +397,17 @@ namespace QUALERIO
                 {
                     estTimeTB.Text = PageStrings.LessThan + readableTime;
                 });
+            }
+            // A cancel asked for while this ran, such as a change of method, makes the worker run
+            // again once it has ended.
+            e.Cancel = backgroundWorkerCalculateTime.CancellationPending;
+        }
+
+        private void backgroundWorkerCalculateTime_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Cancelled)
+            {
+                backgroundWorkerCalculateTime.RunWorkerAsync();
             }
         }
 
@@ -559,6 +579,7 @@ namespace QUALERIO
             {
                 if (action is DiskEraseTask)
                 {
+                    dataVolume = 0;
                     List<XmlFileSystemObject> list1 = new List<XmlFileSystemObject>();
                     List<XmlFileSystemObject> list2 = new List<XmlFileSystemObject>();
                     foreach (XmlFileSystemObject element in action.PredefinedAndUserTargetObjects)
@@ -637,6 +658,7 @@ namespace QUALERIO
                 }
                 else if (action is FreeSpaceWipingTask)
                 {
+                    dataVolume = 0;
                     foreach (XmlFileSystemObject element in action.PredefinedAndUserTargetObjects)
                     {
                         // Matches by drive root name, e.g. "C:\", against the element's mnemonic.
@@ -650,8 +672,8 @@ namespace QUALERIO
                         }
                     }
 
-                    // dataVolume is not reset between tasks, so a free-space task following a disk
-                    // task also carries the disk bytes.
+                    // dataVolume is reset at the start of each disk or free-space task, so this
+                    // counts the free space alone.
                     ToDeleteAmountInByte = ToDeleteAmountInByte + (long)dataVolume;
 
                     //Wenn der Wert mindestens 1 GB ist, wird der Wert in GB gesetzt
@@ -887,8 +909,7 @@ namespace QUALERIO
                 }
             }
 
-            // If the worker is busy, it is only asked to cancel. It does not check for
-            // cancellation, so no new estimate starts on this call.
+            // If the worker is busy, it is asked to cancel, and it runs again once it has ended.
             if (!backgroundWorkerCalculateTime.IsBusy)
             {
                 backgroundWorkerCalculateTime.RunWorkerAsync();
@@ -988,8 +1009,8 @@ namespace QUALERIO
             cycles = new string(SelectedTMethod.Cycles.Where(char.IsDigit).ToArray());
             estTimeTB.Text = PageStrings.CalculatingEstimatedTime;
 
-            // Same busy rule as in ShowObjectsToDelete: a busy worker only receives a cancel
-            // request.
+            // Same busy rule as in ShowObjectsToDelete: a busy worker is asked to cancel and runs
+            // again once it has ended.
             if (!backgroundWorkerCalculateTime.IsBusy)
             {
                 backgroundWorkerCalculateTime.RunWorkerAsync();

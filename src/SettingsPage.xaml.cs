@@ -725,7 +725,7 @@ namespace QUALERIO
 
             // UseShellExecute is true, so the tool is started through the shell rather than as a
             // direct child with redirected streams.
-            var p = new Process
+            using var p = new Process
             {
                 StartInfo =
                 {
@@ -751,6 +751,11 @@ namespace QUALERIO
                         Progressparent.Visibility = Visibility.Hidden;
                         mainGrid.IsEnabled = true;
                     }));
+            if (e.Error != null)
+            {
+                FunctionCore.Helper.LogException(e.Error);
+                new CustomMessageWindow(QUALERIO.Pages.PageStrings.RunFailed + " " + e.Error.GetBaseException().Message).ShowDialog();
+            }
         }
 
         #endregion

@@ -271,7 +271,7 @@ namespace QUALERIO
                 string OKOPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), QUALERIO.Properties.Resources.OOSEAExecutableName);
                 string Parameter = "/ABOUT " + MainWindow.ProductName;
 
-                System.Diagnostics.Process p = new System.Diagnostics.Process()
+                using System.Diagnostics.Process p = new System.Diagnostics.Process()
                 {
                     StartInfo = {
                             FileName = OKOPath,

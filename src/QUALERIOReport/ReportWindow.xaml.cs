@@ -458,9 +458,6 @@ namespace QUALERIO.QUALERIOReport
                     // save the report
                     report.SaveAs(file);
                 }
-
-                report.Dispose();
-                
             }
             else
             {

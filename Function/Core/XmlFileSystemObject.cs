@@ -62,7 +62,7 @@ namespace FunctionCore
 
     /// <summary>
     /// A disk, volume, folder or file as the pages show it and the tasks erase it. Two objects are
-    /// equal when kind, disk and path or drive root are equal, so a rescan finds the same objects.
+    /// equal when kind, disk, offset, path and drive root are equal, so a rescan finds the same objects.
     /// </summary>
     public class XmlFileSystemObject : IEquatable<XmlFileSystemObject>
     {
@@ -143,7 +143,7 @@ namespace FunctionCore
         #region Equality
 
         /// <summary>
-        /// Equal when kind, disk, path and drive root agree (paths compared without case).
+        /// Equal when kind, disk, offset, path and drive root agree (paths compared without case).
         /// </summary>
         public bool Equals(XmlFileSystemObject other)
         {

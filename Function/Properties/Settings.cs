@@ -90,7 +90,7 @@ namespace QUALERIO.Function.Properties
             set { this[nameof(DelChrome)] = value; }
         }
 
-        /// <summary>Folder of the disk image files that stand in for raw disks; QUALERIO_DISK_IMAGES when empty.</summary>
+        /// <summary>Folder of the disk image files used as raw disks; QUALERIO_DISK_IMAGES when empty.</summary>
         [UserScopedSetting, DefaultSettingValue("")]
         public string DiskImagesFolder
         {

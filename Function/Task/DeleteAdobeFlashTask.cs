@@ -28,8 +28,8 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "#SharedObjects"))
-                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "macromedia.com", "support", "flashplayer", "sys"))));
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "#SharedObjects"))
+                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "Macromedia", "Flash Player", "macromedia.com", "support", "flashplayer", "sys"))));
         }
 
         #endregion

@@ -28,9 +28,9 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "CrashDumps"))
-                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "Minidump")))
-                .Concat(new[] { WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "MEMORY.DMP") }));
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.LocalApplicationData, "CrashDumps"))
+                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.Windows, "Minidump")))
+                .Concat(new[] { WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.Windows, "MEMORY.DMP") }));
         }
 
         #endregion

@@ -31,9 +31,9 @@ namespace QUALERIO.Function.Task
         {
             return XmlFileSystemObject.FromExistingPaths(new[]
             {
-                WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "filezilla", "sitemanager.xml"),
-                WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "filezilla", "recentservers.xml"),
-                WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "WinSCP.ini")
+                WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "filezilla", "sitemanager.xml"),
+                WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "filezilla", "recentservers.xml"),
+                WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "WinSCP.ini")
             });
         }
 

@@ -27,7 +27,7 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.ApplicationData, "Microsoft", "Windows", "Recent")));
+            return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.ApplicationData, "Microsoft", "Windows", "Recent")));
         }
 
         #endregion

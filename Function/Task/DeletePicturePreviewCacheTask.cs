@@ -28,10 +28,10 @@ namespace QUALERIO.Function.Task
         /// <inheritdoc />
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
-            string explorer = WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "Microsoft", "Windows", "Explorer");
+            string explorer = WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.LocalApplicationData, "Microsoft", "Windows", "Explorer");
             return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(explorer, "thumbcache_*.db")
                 .Concat(WindowsDataTargets.Entries(explorer, "iconcache_*.db"))
-                .Concat(new[] { WindowsDataTargets.Folder(Environment.SpecialFolder.LocalApplicationData, "IconCache.db") }));
+                .Concat(new[] { WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.LocalApplicationData, "IconCache.db") }));
         }
 
         #endregion

@@ -30,7 +30,7 @@ namespace QUALERIO.Function.Task
         protected override IEnumerable<XmlFileSystemObject> FindTargets()
         {
             return XmlFileSystemObject.FromExistingPaths(WindowsDataTargets.Entries(Path.GetTempPath())
-                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.Folder(Environment.SpecialFolder.Windows, "Temp"))));
+                .Concat(WindowsDataTargets.Entries(WindowsDataTargets.SpecialFolderPath(Environment.SpecialFolder.Windows, "Temp"))));
         }
 
         #endregion

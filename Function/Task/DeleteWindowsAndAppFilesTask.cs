@@ -50,7 +50,7 @@ namespace QUALERIO.Function.Task
         /// <summary>
         /// A path below a special folder; null where the system has no such folder.
         /// </summary>
-        internal static string Folder(Environment.SpecialFolder folder, params string[] parts)
+        internal static string SpecialFolderPath(Environment.SpecialFolder folder, params string[] parts)
         {
             string root = Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
             return string.IsNullOrEmpty(root) ? null : Path.Combine(new[] { root }.Concat(parts).ToArray());

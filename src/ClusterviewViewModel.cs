@@ -26,28 +26,27 @@ namespace QUALERIO
 
         public BindingListCollectionView DataView{ get; set; }
 
-        public void fillDataView(Cluster[,] _dataArray)
+        public void fillDataView(Cluster[,] cells)
         {
             lock (_syncLock)
             {
                 // The array's first index becomes the table row and its second index becomes the
-                // column, so the local named Columns holds the row count. For example, a [3,5]
-                // array gives columns "0" to "4" and 3 rows.
+                // column. For example, a [3,5] array gives columns "0" to "4" and 3 rows.
                 myDataTable = new DataTable();
-                var Columns = _dataArray.GetLength(0);
-                var Rows = _dataArray.GetLength(1);
+                var rowCount = cells.GetLength(0);
+                var columnCount = cells.GetLength(1);
 
-                for (int i = 0; i < Rows; i++)
+                for (int i = 0; i < columnCount; i++)
                 {
                     myDataTable.Columns.Add(new DataColumn(i.ToString(), typeof(Cluster)));
                 }
 
-                for (int i = 0; i < Columns; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
                     var row = myDataTable.NewRow();
-                    for (int j = 0; j < Rows; j++)
+                    for (int j = 0; j < columnCount; j++)
                     {
-                        row[j] = (_dataArray[i,j]);
+                        row[j] = (cells[i,j]);
                     }
                     myDataTable.Rows.Add(row);
                 }
@@ -76,11 +75,11 @@ namespace QUALERIO
                     // y selects the row (the array's first index) and x selects the column. The
                     // values are copied into the Cluster already stored in the cell, so the table
                     // keeps the same object.
-                    var cluster2 = (Cluster)(((DataRowView)DataView.GetItemAt(y)).Row.ItemArray[x]);
-                    cluster2.AllFilled  =  cluster.AllFilled  ;
-                    cluster2.Deleted = cluster.Deleted;
-                    cluster2.ToBeDeleted  =  cluster.ToBeDeleted  ;
-                    cluster2.Name = cluster.Name;
+                    var storedCluster = (Cluster)(((DataRowView)DataView.GetItemAt(y)).Row.ItemArray[x]);
+                    storedCluster.AllFilled  =  cluster.AllFilled  ;
+                    storedCluster.Deleted = cluster.Deleted;
+                    storedCluster.ToBeDeleted  =  cluster.ToBeDeleted  ;
+                    storedCluster.Name = cluster.Name;
                 }
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background,
      new Action(() =>

@@ -118,34 +118,34 @@ namespace QUALERIO
         /// </summary>
         private void ShowToDeleteBrowser()
         {
-            var tempTList = DeleteInternetFiles.Instance.EngineTask.ChildTasks;
+            var childTasks = DeleteInternetFiles.Instance.EngineTask.ChildTasks;
             // Starts as an empty name so the first task never closes a group. With no tasks at
             // all, this empty entry is the only one added, and it matches no browser family.
-            Browser TB = new Browser() { Name = string.Empty, DisplayVersion = string.Empty, InstalledProgramMajorVersionIsSupported = false };
+            Browser browser = new Browser() { Name = string.Empty, DisplayVersion = string.Empty, InstalledProgramMajorVersionIsSupported = false };
             Dictionary<Browser, List<BaseTask>> Browser_Action = new Dictionary<Browser, List<BaseTask>>();
             List<BaseTask> list = new List<BaseTask>();
-            foreach (BaseTask t in tempTList)
+            foreach (BaseTask t in childTasks)
             {
-                if (!(t.ProgramName.Equals(TB.Name) && t.DisplayProgramVersion.Equals(TB.DisplayVersion)))
+                if (!(t.ProgramName.Equals(browser.Name) && t.DisplayProgramVersion.Equals(browser.DisplayVersion)))
                 {
                     // An empty name marks the initial state and is not stored as a browser.
-                    if (TB.Name != string.Empty)
+                    if (browser.Name != string.Empty)
                     {
-                        Browser_Action.Add(TB, list);
+                        Browser_Action.Add(browser, list);
                         list = new List<BaseTask>();
                     }
                 }
-                TB.DisplayVersion = t.DisplayProgramVersion;
-                TB.Name = t.ProgramName;
-                TB.InstalledProgramMajorVersionIsSupported = t.InstalledProgramMajorVersionIsSupported;
+                browser.DisplayVersion = t.DisplayProgramVersion;
+                browser.Name = t.ProgramName;
+                browser.InstalledProgramMajorVersionIsSupported = t.InstalledProgramMajorVersionIsSupported;
                 // Only tasks of supported versions are kept. An unsupported browser still gets its
                 // entry, with an empty list, so it can be shown as not supported.
-                if (TB.InstalledProgramMajorVersionIsSupported)
+                if (browser.InstalledProgramMajorVersionIsSupported)
                     list.Add(t);
             }
             // The loop only closes a group when the next one begins, so the last group is added
             // here.
-            Browser_Action.Add(TB, list);
+            Browser_Action.Add(browser, list);
             var e = Browser_Action.GetEnumerator();
             while(e.MoveNext())
             {

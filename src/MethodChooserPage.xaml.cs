@@ -118,7 +118,7 @@ namespace QUALERIO
             MainWindow.ProductName != QUALERIO.Properties.Resources.FileEraseEdition &&
             MainWindow.ProductName != QUALERIO.Properties.Resources.BrowserPrivacyEdition)
             {
-                Constants.TMethod SolidMode = new Constants.TMethod((NativeMethods.ESafeEraseMethode)NativeMethods.ESafeEraseMethode.SolidMode);
+                Constants.TMethod SolidMode = new Constants.TMethod(NativeMethods.ESafeEraseMethode.SolidMode);
                 SolidMode.Name = "SolidErase";
                 SetCurrentMethod.Items.Add(SolidMode);
             }
@@ -361,7 +361,7 @@ namespace QUALERIO
 
                 // Size in GB × passes × ms per GB. Example: 10 GB × 3 × 20000 ms = 600000 ms,
                 // shown as 10 minutes.
-                TimeSpan calc = TimeSpan.FromMilliseconds((double)Helper.ConvertSize(ToDeleteAmountInByte, "GB") * int.Parse(cycles) * timeForDeletion);
+                TimeSpan calc = TimeSpan.FromMilliseconds(Helper.ConvertSize(ToDeleteAmountInByte, "GB") * int.Parse(cycles) * timeForDeletion);
 
                 // Only the two largest non-zero units are shown, e.g. 1 day 3 hours, with minutes
                 // dropped.
@@ -391,7 +391,7 @@ namespace QUALERIO
             else
             {
                 // Fixed text for small jobs, shown below the threshold without measuring.
-                var time = TimeSpan.FromMinutes((float)5);
+                var time = TimeSpan.FromMinutes(5);
                 readableTime = time.Minutes + " " + PageStrings.minutes;
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Render, (Action)delegate
                 {
@@ -580,8 +580,8 @@ namespace QUALERIO
                 if (action is DiskEraseTask)
                 {
                     dataVolume = 0;
-                    List<XmlFileSystemObject> list1 = new List<XmlFileSystemObject>();
-                    List<XmlFileSystemObject> list2 = new List<XmlFileSystemObject>();
+                    List<XmlFileSystemObject> disks = new List<XmlFileSystemObject>();
+                    List<XmlFileSystemObject> systemAreas = new List<XmlFileSystemObject>();
                     foreach (XmlFileSystemObject element in action.PredefinedAndUserTargetObjects)
                     {
                         if (element.ObjectType == XmlFileSystemObjectType.Disk)
@@ -589,9 +589,9 @@ namespace QUALERIO
                             // A disk's size already covers the system areas on it. Sizes of areas
                             // on this disk that were counted earlier are taken back out, so
                             // nothing is counted twice.
-                            if (list2.Count != 0)
+                            if (systemAreas.Count != 0)
                             {
-                                foreach (var item in list2)
+                                foreach (var item in systemAreas)
                                 {
                                     if (item.DiskId == element.DiskId && action.PredefinedAndUserTargetObjects.Contains(item))
                                     {
@@ -601,27 +601,27 @@ namespace QUALERIO
                             }
 
                             dataVolume = dataVolume + element.Size;
-                            list1.Add(element);
+                            disks.Add(element);
                         }
                         // A system area is added when no disk has been seen yet, or when a disk
                         // with the same DiskId was seen but that disk is not part of the task.
                         if (element.ObjectType == XmlFileSystemObjectType.SystemArea)
                         {
-                            if (list1.Count != 0)
+                            if (disks.Count != 0)
                             {
-                                foreach (var item in list1)
+                                foreach (var item in disks)
                                 {
                                     if (item.DiskId == element.DiskId && !action.PredefinedAndUserTargetObjects.Contains(item))
                                     {
                                         dataVolume = dataVolume + element.Size;
-                                        list2.Add(element);
+                                        systemAreas.Add(element);
                                     }
                                 }
                             }
                             else
                             {
                                 dataVolume = dataVolume + element.Size;
-                                list2.Add(element);
+                                systemAreas.Add(element);
                             }
                         }
                     }
@@ -637,14 +637,14 @@ namespace QUALERIO
                     //Wenn der Wert größer als 1 MB hat der Wert die Einheit MB angehängt
                     else if ((int)(dataVolume / 1024 / 1024) != 0)
                     {
-                        var sizeInGb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "MB"));
-                        toDelete = sizeInGb.ToString() + " MB";
+                        var sizeInMb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "MB"));
+                        toDelete = sizeInMb.ToString() + " MB";
                     }
                     //Wenn der Wert größer als 1 kB hat, wird die Einheit kB angehängt
                     else if ((int)(dataVolume / 1024) != 0)
                     {
-                        var sizeInGb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "KB"));
-                        toDelete = sizeInGb.ToString() + " KB";
+                        var sizeInKb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "KB"));
+                        toDelete = sizeInKb.ToString() + " KB";
                     }
                     else
                     {
@@ -685,14 +685,14 @@ namespace QUALERIO
                     //Wenn der Wert größer als 1 MB hat der Wert die Einheit MB angehängt
                     else if ((int)(dataVolume / 1024 / 1024) != 0)
                     {
-                        var sizeInGb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "MB"));
-                        toDelete = sizeInGb.ToString() + " MB " + PageStrings.Kachel_Del_free_space_Header;
+                        var sizeInMb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "MB"));
+                        toDelete = sizeInMb.ToString() + " MB " + PageStrings.Kachel_Del_free_space_Header;
                     }
                     //Wenn der Wert größer als 1 kB hat, wird die Einheit kB angehängt
                     else if ((int)(dataVolume / 1024) != 0)
                     {
-                        var sizeInGb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "KB"));
-                        toDelete = sizeInGb.ToString() + " KB " + PageStrings.Kachel_Del_free_space_Header;
+                        var sizeInKb = Math.Ceiling(Helper.ConvertSize((double)dataVolume, "KB"));
+                        toDelete = sizeInKb.ToString() + " KB " + PageStrings.Kachel_Del_free_space_Header;
                     }
                     else
                     {
@@ -731,7 +731,7 @@ namespace QUALERIO
                     ToDeleteAmountInByte = ToDeleteAmountInByte + (long)tmpSize;
                     toDelete = action.PredefinedAndUserTargetObjects.Count + " " + PageStrings.FilesFolders + " (" + toDeleteFilesFol + ")";
 
-                    List<bool> tmpFileList = new List<bool>();
+                    List<bool> ssdList = new List<bool>();
 
                     // Only files are probed for solid-state media, using their folder. With no
                     // files, IsSSD stays false.
@@ -740,17 +740,17 @@ namespace QUALERIO
                         if (element.ObjectType != XmlFileSystemObjectType.Directory)
                         {
                             FileInfo tmpFile = new FileInfo(element.ObjectPath);
-                            tmpFileList.Add(isOnSSD(tmpFile.DirectoryName));
+                            ssdList.Add(isOnSSD(tmpFile.DirectoryName));
                         }
                     }
 
-                    if (tmpFileList.Count == 0)
+                    if (ssdList.Count == 0)
                     {
                         IsSSD = false;
                     }
                     else
                     {
-                        IsSSD = tmpFileList.All(o => o);
+                        IsSSD = ssdList.All(o => o);
                     }
                 }
                 else if (action.Parent is DeleteInternetFilesTask || action.Parent is DeleteWindowsAndAppFilesTask)

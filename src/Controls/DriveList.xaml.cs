@@ -592,7 +592,7 @@ namespace QUALERIO.Controls
                 // anything less removes the disk object but keeps its partitions.
                 if (dataGrid.SelectedItems.Count == dataGrid.Items.Count)
                 {
-                    foreach (DriveCollectionViewModel.Disk item in Helper.FindVisualParent<ItemsControl>(sender as DependencyObject as DependencyObject).Items)
+                    foreach (DriveCollectionViewModel.Disk item in Helper.FindVisualParent<ItemsControl>(sender as DependencyObject).Items)
                     {
                         if (((DriveCollectionViewModel.Partition)dataGrid.Items[0]).Item.DiskId == item.Item.DiskId)
                         {
@@ -604,7 +604,7 @@ namespace QUALERIO.Controls
                 }
                 else
                 {
-                    foreach (DriveCollectionViewModel.Disk item in Helper.FindVisualParent<ItemsControl>(sender as DependencyObject as DependencyObject).Items)
+                    foreach (DriveCollectionViewModel.Disk item in Helper.FindVisualParent<ItemsControl>(sender as DependencyObject).Items)
                     {
                         if (((DriveCollectionViewModel.Partition)dataGrid.Items[0]).Item.DiskId == item.Item.DiskId)
                         {

@@ -481,7 +481,6 @@ namespace QUALERIO.QUALERIOReport
                 try
                 {
                     FixedDocument fd = new FixedDocument();
-                    List<TextBlock> tempTBlockList = new List<TextBlock>();
                     fd.DocumentPaginator.PageSize = new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight);
                     List<FixedPage> pageController = new List<FixedPage>();
                     TextBlock tbBlock = new TextBlock();
@@ -510,9 +509,9 @@ namespace QUALERIO.QUALERIOReport
                     tbBlock.Inlines.Add(Environment.NewLine);
                     foreach (var group in _vm.Groups)
                     {
-                        string GroupTitle = Environment.NewLine + group.Title;
-                        var r3 = new Run() { FontWeight = FontWeights.Regular, Text = GroupTitle };
-                        tbBlock.Inlines.Add(r3);
+                        string groupTitle = Environment.NewLine + group.Title;
+                        var titleRun = new Run() { FontWeight = FontWeights.Regular, Text = groupTitle };
+                        tbBlock.Inlines.Add(titleRun);
                         tbBlock.Inlines.Add(Environment.NewLine);
 
                         foreach (var dataitem in group.DataItems)
@@ -532,8 +531,7 @@ namespace QUALERIO.QUALERIOReport
                             if (tbBlock.Inlines.Count >= 55)
                             {
                                 var newPage = new FixedPage();
-                                tempTBlockList.Add(tbBlock);
-                                newPage.Children.Add(tempTBlockList[tempTBlockList.Count - 1]);
+                                newPage.Children.Add(tbBlock);
                                 newPage.Width = fd.DocumentPaginator.PageSize.Width;
                                 newPage.Height = fd.DocumentPaginator.PageSize.Height;
                                 var tmpPageContent = new PageContent();
@@ -557,9 +555,9 @@ namespace QUALERIO.QUALERIOReport
                         newPage.Width = fd.DocumentPaginator.PageSize.Width;
                         newPage.Height = fd.DocumentPaginator.PageSize.Height;
                         newPage.Children.Add(tbBlock);
-                        var tmpPageController = new PageContent();
-                        ((System.Windows.Markup.IAddChild)tmpPageController).AddChild(newPage);
-                        fd.Pages.Add(tmpPageController);
+                        var tmpPageContent = new PageContent();
+                        ((System.Windows.Markup.IAddChild)tmpPageContent).AddChild(newPage);
+                        fd.Pages.Add(tmpPageContent);
 
                     }
                     printDialog.PrintDocument(fd.DocumentPaginator, "test");
@@ -616,7 +614,7 @@ namespace QUALERIO.QUALERIOReport
         {
             try
             {
-                Allbuttons = GetVisualChildCollection<Button>((object)reportwindow);
+                Allbuttons = GetVisualChildCollection<Button>(reportwindow);
                 return Allbuttons[findButton(Name, Allbuttons)];
             }
             catch { return null; }
@@ -649,13 +647,13 @@ namespace QUALERIO.QUALERIOReport
         /// <summary>
         /// Returns the index of the first button whose Name matches, or 404 when none does.
         /// </summary>
-        public static int findButton(string name, List<Button> Allbuttons)
+        public static int findButton(string name, List<Button> buttons)
         {
             int counter = -1;
-            foreach (var asd in Allbuttons)
+            foreach (var button in buttons)
             {
                 counter++;
-                if (name == asd.Name)
+                if (name == button.Name)
                 {
                     return counter;
                 }
@@ -704,12 +702,10 @@ namespace QUALERIO.QUALERIOReport
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                DependencyObject pchild = VisualTreeHelper.GetChild(parent, i);
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
 
-                if (pchild != null)
+                if (child != null)
                 {
-                    DependencyObject child = pchild;
-
                     if (child is T)
                     {
                         visualCollection.Add(child as T);

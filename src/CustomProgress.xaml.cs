@@ -43,7 +43,7 @@ namespace QUALERIO
             // A fixed 1/24 s is added per Rendering callback, whatever time has really passed.
             // 1/24 (about 0.042 s) does not exceed 0.05 s but 2/24 (about 0.083 s) does, so the
             // frame advances on every second callback.
-            timeTillNextFrame += TimeSpan.FromSeconds((double)(1 / 24.0f));
+            timeTillNextFrame += TimeSpan.FromSeconds(1 / 24.0f);
             if (timeTillNextFrame > TimePerFrame)
             {
                 // Adding NumberOfFrames keeps the modulo non-negative, and frame 23 wraps to 0.
@@ -58,8 +58,7 @@ namespace QUALERIO
         {
             if ((bool)e.NewValue)
             {
-                BitmapImage image = null;
-                image = getImage("ProgressSpriteSheet");
+                BitmapImage image = getImage("ProgressSpriteSheet");
                 // Integer division drops leftover rows. For example, a 384-pixel-tall sheet gives
                 // 16-pixel frames.
                 FrameHeight = image.PixelHeight / NumberOfFrames;
@@ -91,14 +90,14 @@ namespace QUALERIO
         /// <returns>bitmapimage</returns>
         public static BitmapImage getImage(string ResourceName)
         {
-            return CustomProgress.SetBitmap(ResourceName);
+            return CustomProgress.LoadBitmap(ResourceName);
         }
         /// <summary>
         /// Loads a bitmapimage for the corresponding screen resolution
         /// </summary>
         /// <param name="ResourceName">Name of the resource</param>
         /// <returns>returns a bitmapsource for the current dpi setting</returns>
-        public static BitmapImage SetBitmap(string ResourceName)
+        public static BitmapImage LoadBitmap(string ResourceName)
         {
             int width, height;
             Helper.TransformToPixels(96, 96, out width, out height);
@@ -122,7 +121,7 @@ namespace QUALERIO
             if (width > 96)
             {
                 var b = new BitmapImage(new Uri(Directory.GetParent(Assembly.GetExecutingAssembly().Location) + @"\Resources\144dpi\" + ResourceName + ".png", UriKind.Absolute));
-                // Freezing makes the image immutable so it can be shared across threads. SetBitmap
+                // Freezing makes the image immutable so it can be shared across threads. LoadBitmap
                 // returns an unfrozen image.
                 b.Freeze();
                 return b;

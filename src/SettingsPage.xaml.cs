@@ -73,18 +73,12 @@ namespace QUALERIO
             // Items are added in this order, and the combo box shows them in the same order.
             // Page_Loaded selects one by comparing its Method with the stored setting, so every
             // method that can be stored should be listed here.
-            NativeMethods.ESafeEraseMethode standardmethod = NativeMethods.ESafeEraseMethode.BIT1;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
-            standardmethod = NativeMethods.ESafeEraseMethode.BIT32;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
-            standardmethod = NativeMethods.ESafeEraseMethode.DISTURB;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
-            standardmethod = NativeMethods.ESafeEraseMethode.DELEVEN;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
-            standardmethod = NativeMethods.ESafeEraseMethode.NJSZ;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
-            standardmethod = NativeMethods.ESafeEraseMethode.BSI;
-            SetStandardMethod.Items.Add(new Constants.TMethod(standardmethod));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.BIT1));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.BIT32));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.DISTURB));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.DELEVEN));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.NJSZ));
+            SetStandardMethod.Items.Add(new Constants.TMethod(NativeMethods.ESafeEraseMethode.BSI));
         }
         #endregion
 
@@ -288,19 +282,19 @@ namespace QUALERIO
 
             foreach (BaseTask task in NavigationAction.DeleteInternetFiles.Instance.EngineTask.ChildTasks)
             {
-                if (task.ProgramIsInstalled && (task.ProgramName.ToString().Contains("Chrome") && !ChromeHandled))
+                if (task.ProgramIsInstalled && (task.ProgramName.Contains("Chrome") && !ChromeHandled))
                 {
                     ChromeHandled = true;
                 }
 
-                if (task.ProgramIsInstalled && (task.ProgramName.ToString().Contains("Firefox") && !FirefoxHandled))
+                if (task.ProgramIsInstalled && (task.ProgramName.Contains("Firefox") && !FirefoxHandled))
                 {
                     FirefoxHandled = true;
                 }
 
                 // Internet Explorer and Edge share the single Edge checkbox. Either one being
                 // installed enables it.
-                if (task.ProgramIsInstalled && (task.ProgramName.ToString().Contains("Internet Explorer") || task.ProgramName.ToString().Contains("Edge")))
+                if (task.ProgramIsInstalled && (task.ProgramName.Contains("Internet Explorer") || task.ProgramName.Contains("Edge")))
                 {
                     if (!EdgeHandled)
                     {
@@ -683,24 +677,24 @@ namespace QUALERIO
         private void backgroundWorkerRestartService_DoWork(object sender, DoWorkEventArgs e)
         {
             //Dies ist nur notwendig, weil der QUALERIO-Daemon den logging button per registry abfragt
-            string ProcessName = Assembly.GetEntryAssembly().Location;
+            string assemblyFile = Assembly.GetEntryAssembly().Location;
             // The name is chosen from the entry executable's file name, compared in upper case. If
             // none of the four names match, an empty name is passed to SetLogging.
             string ProgramName = "";
 
-            if (ProcessName.ToUpper().EndsWith("MIVETRO.EXE"))
+            if (assemblyFile.ToUpper().EndsWith("MIVETRO.EXE"))
             {
                 ProgramName = "MIVETRO";
             }
-            if (ProcessName.ToUpper().EndsWith("QUALERIO.EXE"))
+            if (assemblyFile.ToUpper().EndsWith("QUALERIO.EXE"))
             {
                 ProgramName = "QUALERIO";
             }
-            if (ProcessName.ToUpper().EndsWith("ELVOLIX.EXE"))
+            if (assemblyFile.ToUpper().EndsWith("ELVOLIX.EXE"))
             {
                 ProgramName = "ELVOLIX";
             }
-            if (ProcessName.ToUpper().EndsWith("WELTEMEX.EXE"))
+            if (assemblyFile.ToUpper().EndsWith("WELTEMEX.EXE"))
             {
                 ProgramName = "WELTEMEX";
             }

@@ -270,7 +270,7 @@ namespace QUALERIO
         }
 
 
-        #endregion ADDFILEBUTTON
+        #endregion ADDFOLDERBUTTON
 
         #region DELETE
 
@@ -356,7 +356,7 @@ namespace QUALERIO
                 backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
             }
         }
-        // Run delete when the bw finishes
+        // Re-enables the page when the bw finishes loading
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // A cancelled load keeps the rows it added and re-enables the controls at once.

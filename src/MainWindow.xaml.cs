@@ -93,7 +93,7 @@ if (FunctionCore.Helper.AmIBlueCon()) {
 foreach (var x in PartitionModel.partitionCollection(false, !Function.Properties.Settings.Default.ShowUnpartitionedAreas, false, false)) {
 if (x.ObjectType == XmlFileSystemObjectType.Drive && x.BusType == XmlBusType.Hard) {
 Function.Properties.Settings.Default.ReportsFolder = x.ObjectMnemonicName;
-var assemblyFile = System.Reflection.Assembly.GetEntryAssembly().Location.ToString();
+var assemblyFile = System.Reflection.Assembly.GetEntryAssembly().Location;
 string edition="";
 // The edition tag passed to logging comes from the entry executable's file name; with an unknown
 // name it stays an empty string.
@@ -135,11 +135,11 @@ if (ActionSerializable.LoadDeleteListFromFile(deleteListPath)) {
 this._mainFrame.Navigate(new QUALERIO.Pages.PEStartPage());
 // select of logging
 if (ActionSerializable.SaveReport) {
-// check if BlancoCon is running to enable Central Logging
+// enable Central Logging in the folder of the first hard drive
 foreach (var x in PartitionModel.partitionCollection(false, !Function.Properties.Settings.Default.ShowUnpartitionedAreas, false, false)) {
 if (x.ObjectType == XmlFileSystemObjectType.Drive && x.BusType == XmlBusType.Hard) {
 Function.Properties.Settings.Default.ReportsFolder = x.ObjectMnemonicName;
-var assemblyFile = System.Reflection.Assembly.GetEntryAssembly().Location.ToString();
+var assemblyFile = System.Reflection.Assembly.GetEntryAssembly().Location;
 string edition="";
 if (assemblyFile.ToUpper().EndsWith("QUALERIO.EXE")) { edition = "QUALERIO"; }
 if (assemblyFile.ToUpper().EndsWith("MIVETRO.EXE")) { edition = "MIVETRO"; }
@@ -362,8 +362,7 @@ _mainFrame.Content.GetType().GetMethod("Next_clicked").Invoke(_mainFrame.Content
 /// Executes Finish method of currently active page, most likely navigating to StartPage
 /// </summary>
 public void FinishButton_Click(object sender, RoutedEventArgs e) {
-System.Collections.IEnumerable list = _mainFrame.BackStack;
-if (list != null) {
+if (_mainFrame.BackStack != null) {
 var backstackPages = _mainFrame.BackStack.OfType<JournalEntry>();
 // The free space and analysis time shown on the start page are updated only after a free-space
 // wipe or a scan that the user did not cancel.
@@ -571,7 +570,7 @@ this.WindowState = WindowState.Normal;
 this.Activate();
 }
 /// <summary>
-/// Hides ContextMenu. CM should appear only in BackgroundContainer
+/// Hides every context menu that reaches the window
 /// </summary>
 private void Window_ContextMenuOpening(object sender, ContextMenuEventArgs e) {
 ContextMenu cm = (e.Source as FrameworkElement).ContextMenu;
